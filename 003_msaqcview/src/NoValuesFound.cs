@@ -1,0 +1,8 @@
+using System;
+
+namespace ms.aq.cview {
+	public class NoValuesFound : System.Exception {
+	public NoValuesFound () {
+	}
+	}
+}

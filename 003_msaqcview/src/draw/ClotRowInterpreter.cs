@@ -1,0 +1,11 @@
+using System.Data;
+
+namespace ms.aq.cview.draw
+{
+    public interface ClotRowInterpreter
+    {
+        void SetReader(IDataReader reader_);
+        PlotPoint[] InitRowPoints();
+        void LoadRowPoints(PlotPoint[] points, int rangeCnt, out string rangeLabel);
+    }
+}

@@ -1,0 +1,6 @@
+using System;
+
+namespace ms.aq.cview.util {
+	public class DBDifTypeException : Exception {
+	}
+}

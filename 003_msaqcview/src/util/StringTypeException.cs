@@ -1,0 +1,9 @@
+using System;
+
+namespace ms.aq.cview.util {
+	public class StringTypeException : System.Exception {
+	public StringTypeException () {
+	}
+
+	}
+}
