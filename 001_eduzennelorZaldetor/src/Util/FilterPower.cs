@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Specialized;
 using System.Text.RegularExpressions;
 using System.Configuration;
-using SqlFactory = edu.zennelor.pha.sqlserver.SqlFactory;
+using SqlFactory = edu.zennelor.Zaldetor.Util.SqlFactory;
 using edu.zennelor.Zaldetor.Users;
 using edu.zennelor.Zaldetor.Servers;
 

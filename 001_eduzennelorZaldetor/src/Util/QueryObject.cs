@@ -5,7 +5,6 @@ using System.IO.Compression;
 using System.Timers;
 using System.Threading;
 using edu.zennelor.Zaldetor.Users;
-using edu.zennelor.Zaldetor.Utility;
 using edu.zennelor.Zaldetor.Servers;
 using edu.zennelor.Zaldetor.Jobs;
 

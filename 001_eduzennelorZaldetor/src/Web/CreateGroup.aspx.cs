@@ -4,7 +4,6 @@ using System.Media;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using edu.zennelor.Zaldetor.WebSvc.Event;
 
 namespace edu.zennelor.Zaldetor.Web {
 public class CreateGroup : System.Web.UI.Page {

@@ -7,7 +7,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 
 using edu.zennelor.Zaldetor.Users;
-using edu.zennelor.Util;
 using edu.zennelor.Zaldetor.Util;
 
 	/// <summary>
