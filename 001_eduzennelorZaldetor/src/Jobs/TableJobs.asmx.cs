@@ -10,6 +10,7 @@ using System.Collections.Specialized;
 using System.IO;
 using edu.zennelor.Zaldetor.Users;
 using edu.zennelor.Zaldetor.Util;
+using net.taltaza.data;
 
 namespace edu.zennelor.Zaldetor.Jobs
 {	
@@ -239,6 +240,13 @@ and g.gid = -1
         public void ImportTable(long wsid, string tableName, string localFilePath)
 		{
 			StreamReader read = new StreamReader(localFilePath);
+			// An existing MyDB table of that name is appended to, else the CSV's columns make a new one.
+			bool exists = Array.IndexOf(new MyDBJobs().Tables(wsid), tableName) > -1;
+			using (CSVDataReader csv = new CSVDataReader(read))
+			{
+				csv.UploadTo(new ZaldetorUsers().MyDBServerObject(wsid).CString, tableName, exists);
+			}
+			read.Close();
 		}
 		#endregion
 

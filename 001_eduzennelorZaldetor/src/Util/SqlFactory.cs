@@ -67,11 +67,20 @@ namespace edu.zennelor.Zaldetor.Util
 
 		internal static DataSet select(SqlCommand com)
 		{
+			return select(com, 0, 0);
+		}
+
+		/// <summary>
+		/// With max above 0 only max rows of the first result, from row start, are kept.
+		/// </summary>
+		internal static DataSet select(SqlCommand com, int start, int max)
+		{
 			using (SqlConnection con = new SqlConnection(JOBS_STRING))
 			{
 				com.Connection = con;
 				DataSet ds = new DataSet();
-				new SqlDataAdapter(com).Fill(ds);
+				if (max > 0) { new SqlDataAdapter(com).Fill(ds, start, max, "Table"); }
+				else { new SqlDataAdapter(com).Fill(ds); }
 				return ds;
 			}
 		}
