@@ -1,0 +1,1 @@
+<%@ Application Inherits="edu.zennelor.Zaldetor.Global" %>
