@@ -30,6 +30,7 @@ using edu.zennelor.Zaldetor.Util;
 		
 		private void Page_Load(object sender, System.EventArgs e)
 		{
+			lmessage = Request.Params["lmessage"];
 			loggedin = !(Session["USER"] == null);
 			if (loggedin)
 			{

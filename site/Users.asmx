@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" Class="edu.zennelor.Zaldetor.Services.Users" %>
