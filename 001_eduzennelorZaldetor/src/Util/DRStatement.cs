@@ -33,7 +33,7 @@ namespace edu.zennelor.Zaldetor.Util {
 
 		/// <summary>
 		/// Runs the batches on a thread of their own and waits for it. A cancel or the timeout
-		/// interrupts the wait, so Run then throws ThreadInterruptedException.
+		/// interrupts the wait; Run then returns with cancelled and Error set.
 		/// </summary>
 		public override void Run() {
 			mainThread = Thread.CurrentThread;
@@ -42,6 +42,7 @@ namespace edu.zennelor.Zaldetor.Util {
 			try {
 				queryThread.Start();
 				queryThread.Join();
+			} catch (ThreadInterruptedException) {
 			} finally {
 				TimeoutTimer.Stop();
 			}
