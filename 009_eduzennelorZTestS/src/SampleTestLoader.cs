@@ -30,8 +30,8 @@ namespace edu.zennelor.ZTestS {
 			// load throws.
 			groups = sampleGroup;
 
-			//NUnit tests
-			ZGroup[] nunitgroup = NUnitFactory.NUnitDll2ZGroups(this, @"C:\belnorio\ZTest\lib\nunit.mocks.tests.dll");
+			//NUnit tests, from the test DLL the ZTestDll setting names (e.g. ~/bin/x.dll)
+			ZGroup[] nunitgroup = NUnitFactory.NUnitDll2ZGroups(this, Server.MapPath(System.Configuration.ConfigurationSettings.AppSettings["ZTestDll"]));
 			// The factory returns null when no fixture yields tests; an empty array keeps the
 			// merge below uniform.
 			if (nunitgroup == null) nunitgroup = new ZGroup[0];

@@ -81,6 +81,9 @@ namespace edu.zennelor.ZTestS
 						cleanUp();
 					}
 					catch{}
+				// A test run by RunGroups reports its end to the loader.
+				if(null!=ntl)
+					ntl.TestDone(Status);
 			}
 		}
 

@@ -159,7 +159,7 @@ namespace edu.zennelor.ZTestS
 				LEFT = group.Tests.Length;
 				foreach(ZTest nt in group.Tests) 
 				{
-					RUN_COUNT++;
+					Interlocked.Increment(ref RUN_COUNT);
 					nt.Status = STATUS.RUNNING;
 					Thread zt = new Thread(new ThreadStart(nt.Run));
 					// Only the first test started in a group sends RUNNING.
@@ -174,6 +174,19 @@ namespace edu.zennelor.ZTestS
 					if (0 == RUN_COUNT) break;
 					Thread.Sleep(500);
 				}
+			}
+		}
+
+		// A finished test's report: RunGroups counts it off and the group's status is sent. Tests run
+		// alone (ZTestBuf) find no group running.
+		public void TestDone(string status)
+		{
+			lock (this)
+			{
+				if (RUN_COUNT == 0) return;
+				LEFT--;
+				GlobalUpdate(status);
+				Interlocked.Decrement(ref RUN_COUNT);
 			}
 		}
 
