@@ -71,7 +71,7 @@ namespace ms.aq.cview.query
             return distinctTables;
         }
 
-        public ms.aq.cview.SelectionSets GetSelectionSets()
+        public ms.aq.cview.query.SelectionSets GetSelectionSets()
         {
             return sSets;
         }

@@ -163,6 +163,53 @@ ORDER BY sysobjects.name,syscolumns.colid
             return toret;
         }
 
+        /// <summary>
+        /// Each column-dimension has one hierarchy of its own name ("[col].[col]"): DEEP for a DEEP
+        /// dimension (browsed by levels), otherwise FLAT (its members are the column's values).
+        /// </summary>
+        public VHierarchy[] GetHierarchies(VDimension vd)
+        {
+            return new VHierarchy[] { new VHierarchy(vd.Name, vd, TableName,
+                vd.Type == VDType.DEEP ? VHType.DEEP : VHType.FLAT) };
+        }
+
+        /// <summary>The hierarchy of uid's dimension (the first token), as the dimensions table describes it.</summary>
+        public VHierarchy GetHierarchy(string uid)
+        {
+            return GetHierarchies(GetDimension(common.UID2Tokens(uid)[0]))[0];
+        }
+
+        /// <summary>"(All)" above the one level the column gives.</summary>
+        public VLevel[] GetLevels(VHierarchy vh)
+        {
+            return new VLevel[] { new VLevel("(All)", 0, null, null, vh),
+                new VLevel(vh.ParentDimension.Name, 1, null, vh.ParentDimension.Name, vh) };
+        }
+
+        public VMember[] GetMembers(VHierarchy vh, int cap)
+        {
+            return columnMembers(vh.ParentDimension.Name, vh, null, cap);
+        }
+
+        public VMember[] GetLevelMembers(VLevel l, int cap)
+        {
+            if (l.ColumnMap == null)
+                return new VMember[] { new VMember("All", l.ParentHierarchy, l) };
+            return columnMembers(l.ColumnMap, l.ParentHierarchy, l, cap);
+        }
+
+        /// <summary>The column's distinct values in order, at most cap of them; UIDs "[col].[col].[value]".</summary>
+        private VMember[] columnMembers(string column, VHierarchy vh, VLevel l, int cap)
+        {
+            string col = "[" + column.Replace("]", "]]") + "]";
+            DataTable t = ExecuteQuery("select " + col + " from [" + TableName.Replace("]", "]]") +
+                "] group by " + col + " order by " + col).Tables[0];
+            VMember[] toret = new VMember[Math.Min(cap, t.Rows.Count)];
+            for (int i = 0; i < toret.Length; i++)
+                toret[i] = new VMember(t.Rows[i][0].ToString(), vh, l);
+            return toret;
+        }
+
         public string[] GetTables()
         {
             return new MyDBJobs().Tables(wsid);
