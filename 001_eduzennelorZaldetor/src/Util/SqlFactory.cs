@@ -10,10 +10,7 @@ namespace edu.zennelor.Zaldetor.Util
 	/// </summary>
 	public class SqlFactory
 	{
-		public static string JOBS_STRING
-		{
-			get { return ConfigurationManager.AppSettings["BatchAdminCSTRING"]; }
-		}
+		public static string JOBS_STRING = ConfigurationManager.AppSettings["BatchAdminCSTRING"];
 
 		public static DataSet select(string qry)
 		{
