@@ -22,6 +22,7 @@ static class Functions
 
     public static Kind? KindOfDecl(string decl)
     {
+        decl = decl == null ? null : Regex.Replace(decl, @"\s", "");
         string b = Base(decl);
         bool max = decl != null && (decl.Contains("-1") || decl.Contains("max", StringComparison.OrdinalIgnoreCase));
         switch (b)
@@ -158,7 +159,7 @@ static class Functions
         c.CreateFunction("xtype", (string d) => (long)(Types.FirstOrDefault(t => t.name == Base(d)).xtype));
         c.CreateFunction("xlength", (string d) =>
         {
-            var m = Regex.Match(d ?? "", @"\((-?\d+)"); int n = m.Success ? int.Parse(m.Groups[1].Value) : Types.FirstOrDefault(t => t.name == Base(d)).len;
+            var m = Regex.Match(Regex.Replace(d ?? "", @"\s", ""), @"\((-?\d+)"); int n = m.Success ? int.Parse(m.Groups[1].Value) : Types.FirstOrDefault(t => t.name == Base(d)).len;
             return (long)(Base(d).StartsWith("n") && n > 0 ? n * 2 : n);
         });
     }

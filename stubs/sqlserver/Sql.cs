@@ -556,6 +556,9 @@ partial class Conn
                 if (d.Count > 1 && Functions.IsText(d[1].S) && !d.Any(x => x.Is("collate")))
                     d.Insert(d.Count > 2 && d[2].Kids != null ? 3 : 2, new Tok(T.Word, "COLLATE NOCASE"));
                 if (d.Count > 1 && d[1].K == T.QId) d[1] = new Tok(T.Word, d[1].S);
+                int df = d.FindIndex(x => x.Is("default"));   // SQLite wants DEFAULT (f())
+                if (df > 0 && df + 2 < d.Count && d[df + 1].K == T.Word && d[df + 2].Kids != null)
+                { d[df + 1] = new Tok(T.Op, "()", new List<Tok> { d[df + 1], d[df + 2] }); d.RemoveAt(df + 2); }
             }
             Level(d, false);
             defs.Add(Lexer.Render(d));
