@@ -29,6 +29,11 @@ namespace edu.zennelor.Zaldetor.Tests
 			return dt;
 		}
 
+		private static void Html()
+		{
+			AppDomain.CurrentDomain.SetData("html", new PlanMaker(ThreeNodePlan()).GetHtml("plan.aspx", null));
+		}
+
 		[Test]
 		public void ThreeNodePlanGivesOneImageAndItsMap()
 		{
@@ -43,7 +48,12 @@ namespace edu.zennelor.Zaldetor.Tests
 			Assert.AreEqual(Color.Yellow.ToArgb(), png.GetPixel(10 + 60 - 1, 10 + 4 - 1).ToArgb());
 			Assert.AreEqual(Color.Green.ToArgb(), png.GetPixel(160 + 60 - 1, 10 + 4 - 1).ToArgb());
 
-			string html = pm.GetHtml("plan.aspx", null);
+			// GetHtml's HttpUtility makes Mono read settings the web's way for the rest of the
+			// domain (no appSettings outside a site), so it runs in a domain of its own
+			AppDomain d = AppDomain.CreateDomain("GetHtml", null, AppDomain.CurrentDomain.SetupInformation);
+			d.DoCallBack(Html);
+			string html = (string) d.GetData("html");
+			AppDomain.Unload(d);
 			Assert.AreEqual(3, Regex.Matches(html, "<area coords=").Count);
 			StringAssert.Contains("<area coords=\"10,10,130,60\"", html);
 			StringAssert.Contains("<area coords=\"160,10,280,60\"", html);
