@@ -162,7 +162,7 @@ namespace edu.zennelor.ZTestS
 					Interlocked.Increment(ref RUN_COUNT);
 					nt.Status = STATUS.RUNNING;
 					Thread zt = new Thread(new ThreadStart(nt.Run));
-					// Only the first test started in a group sends RUNNING.
+					// A test started while none of the group runs sends RUNNING.
 					if (1 == RUN_COUNT) GlobalUpdate(STATUS.RUNNING);
 					zt.Start();
 					// Test starts are spaced 100 ms apart.
