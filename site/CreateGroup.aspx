@@ -1,4 +1,4 @@
-<%@ Page Language="C#" Inherits="edu.zennelor.Zaldetor.Web.CreateGroup" %>
+<%@ Page Language="C#" AutoEventWireup="false" Inherits="edu.zennelor.Zaldetor.Web.CreateGroup" %>
 <html><head><title>Create a group</title></head><body>
 <h1>Create a group</h1>
 <form runat="server">

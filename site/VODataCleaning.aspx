@@ -1,4 +1,4 @@
-<%@ Page Language="C#" Inherits="edu.zennelor.Zaldetor.Output.VODataClean" %><% if (isHTML || noresults) { %>
+<%@ Page Language="C#" AutoEventWireup="false" Inherits="edu.zennelor.Zaldetor.Output.VODataClean" %><% if (isHTML || noresults) { %>
 <html><head><title>Query results</title></head><body>
 <% if (noresults) { %><p>No query results. Run a <a href="QuickQuery.aspx">quick query</a> first.</p><% } else { %>
 <p>As <a href="VODataCleaning.aspx?type=HTML">HTML</a> | <a href="VODataCleaning.aspx?type=CSV">CSV</a> |

@@ -1,4 +1,4 @@
-<%@ Page Language="C#" Inherits="edu.zennelor.Zaldetor.Web.GroupsIndex" %>
+<%@ Page Language="C#" AutoEventWireup="false" Inherits="edu.zennelor.Zaldetor.Web.GroupsIndex" %>
 <html><head><title>Groups</title></head><body>
 <h1>Your groups</h1>
 <p id="lmessage"><%: lmessage %></p>
