@@ -264,6 +264,7 @@ partial class Conn
         db?.Dispose(); attached.Clear(); tableVars.Clear();
         db = new SqliteConnection("Data Source=" + Engine.FileOf(cat) + ";Default Timeout=30;Pooling=False");
         db.Open();
+        raw.sqlite3_busy_timeout(db.Handle, 30000);   // several sessions write to one catalog
         Catalog = cat;
         Functions.Register(db, this);
         Exec("PRAGMA journal_mode=WAL", null);
