@@ -24,8 +24,8 @@ namespace edu.zennelor.Zaldetor.Jobs
 		private const string StartJobStatement =
 			"update jobs set status = 1, timestart = getdate() where jobid = @JOBID";
 
-		private const string EndJobStatement =
-			"update jobs set status = @STATUS, rows = @ROWS, message = @MESSAGE, created_table = @CTABLE, timeend = getdate() where jobid = @JOBID";
+		private const string FinishJobStatement =
+			"update jobs set status = 5, rows = @ROWS, created_table = @CTABLE, timeend = getdate() where jobid = @JOBID";
 
 		private static string[] insertNames = new string[] { "@WSID", "@TARGET", "@ESTIMATE", "@STATUS", "@QUERY", "@MQUERY", "@TASKNAME",
 			"@HOSTIP", "@CTABLE", "@OUTPUTTYPE", "@PARAMS", "@SENDEMAIL", "@TIMESTART" };
@@ -34,45 +34,31 @@ namespace edu.zennelor.Zaldetor.Jobs
 			SqlDbType.VarChar, SqlDbType.Int, SqlDbType.DateTime };
 		private static int[] insertSizes = new int[] { 0, 100, 0, 0, -1, -1, 255, 100, 255, 50, 1000, 0, 0 };
 
-		private static string[] endNames = new string[] { "@JOBID", "@STATUS", "@ROWS", "@MESSAGE", "@CTABLE" };
-		private static SqlDbType[] endTypes = new SqlDbType[] { SqlDbType.BigInt, SqlDbType.Int, SqlDbType.BigInt, SqlDbType.VarChar, SqlDbType.VarChar };
-		private static int[] endSizes = new int[] { 0, 0, 0, 4000, 255 };
 
 		private ZaldetorServers servers = new ZaldetorServers();
 
 		/// <summary>
-		/// Runs the query at once on the target's quick server (or the user's MyDB) and returns the
-		/// result of its last batch that gave one; the job is recorded as started, then finished or failed.
+		/// Runs the query at once, as a job recorded like a queued one, on the target's quick server
+		/// (or the user's MyDB) and returns the results of its batches (INTO batches fill MyDB tables).
 		/// </summary>
 		public DataSet SubmitShortJob(long wsid, string qry, string context, string taskName, int estimate)
 		{
-			Server mydb = new ZaldetorUsers().MyDBServerObject(wsid);
 			int queue;
-			string mq = FilterPower.QueryToQueries(wsid, MyDBHCU(mydb), context, estimate, qry, out queue);
-			Server s = servers.ClosestQueue(ID.SERVICE_ID, wsid, context, queue);
-			long jobid = InsertJob(wsid, qry, mq, context, taskName, queue, 1, s.Name, null, "QUERY", null, 0, DateTime.Now);
+			string mq = FilterPower.QueryToQueries(wsid, MyDBHCU(new ZaldetorUsers().MyDBServerObject(wsid)), context, estimate, qry, out queue);
+			Server[] s = getVirtualHostAndMyDBServer(wsid, context, queue);
+			Job job = new Job();
+			job.WebServicesID = wsid;
+			job.Target = context;
+			job.Estimate = queue;
+			job.ModifiedQuery = mq;
+			job.Created_Table = CreatedTable(mq);
+			job.HostIP = s[0].Name;
+			job.JobID = InsertJob(wsid, qry, mq, context, taskName, queue, 1, job.HostIP, job.Created_Table, "QUERY", null, 0, DateTime.Now);
 
-			DataSet ds = new DataSet();
-			try
-			{
-				using (SqlConnection con = new SqlConnection(IsMyDB(context) ? mydb.CString : s.CString))
-				{
-					con.Open();
-					foreach (string batch in mq.Split(FilterPower.QUERY_SEPARATOR))
-					{
-						DataSet b = new DataSet();
-						new SqlDataAdapter(new SqlCommand(batch, con)).Fill(b);
-						if (b.Tables.Count > 0) { ds = b; }
-					}
-				}
-			}
-			catch (Exception e)
-			{
-				EndJob(jobid, 4, 0, e.Message, null);
-				throw new ZaldetorJobsException(e.Message, e);
-			}
-			EndJob(jobid, 5, ds.Tables.Count > 0 ? ds.Tables[0].Rows.Count : 0, null, null);
-			return ds;
+			DRStatement statement = new DRStatement(job, s[1], s[0], true, job.HostIP);
+			RunJob(job, s[1], statement);
+			if (statement.Error != null) { throw new ZaldetorJobsException(statement.Error.Message, statement.Error); }
+			return statement.dataSet;
 		}
 
 		/// <summary>
@@ -82,10 +68,8 @@ namespace edu.zennelor.Zaldetor.Jobs
 		{
 			int queue;
 			string mq = FilterPower.QueryToQueries(wsid, MyDBHCU(new ZaldetorUsers().MyDBServerObject(wsid)), context, estimate, qry, out queue);
-			string created = FilterPower.GetSelectIntoTable(mq);
-			if (created != null) { created = created.Substring(created.LastIndexOf('.') + 1); }
 			Server s = servers.ClosestQueue(ID.SERVICE_ID, wsid, context, queue);
-			return InsertJob(wsid, qry, mq, context, taskName, queue, 0, s.Name, created, "QUERY", null, sendEmail, null);
+			return InsertJob(wsid, qry, mq, context, taskName, queue, 0, s.Name, CreatedTable(mq), "QUERY", null, sendEmail, null);
 		}
 
 		/// <summary>
@@ -125,12 +109,20 @@ namespace edu.zennelor.Zaldetor.Jobs
 		}
 
 		/// <summary>
-		/// [0] the server the target's query runs on (the MyDB server for MyDB), [1] the user's MyDB server.
+		/// [0] the target's server closest to the estimate (for MyDB: the user's MyDB with that
+		/// server's name and queue), [1] the user's MyDB server.
 		/// </summary>
 		public Server[] getVirtualHostAndMyDBServer(long wsid, string target, int estimate)
 		{
-			Server mydb = new ZaldetorUsers().MyDBServerObject(wsid);
-			return new Server[] { IsMyDB(target) ? mydb : servers.ClosestQueue(ID.SERVICE_ID, wsid, target, estimate), mydb };
+			Server host = servers.ClosestQueue(ID.SERVICE_ID, wsid, target, estimate);
+			if (IsMyDB(target))
+			{
+				Server mydbHost = new ZaldetorUsers().MyDBServerObject(wsid);
+				mydbHost.Name = host.Name;
+				mydbHost.Queue = host.Queue;
+				host = mydbHost;
+			}
+			return new Server[] { host, new ZaldetorUsers().MyDBServerObject(wsid) };
 		}
 
 		/// <summary>
@@ -148,7 +140,9 @@ namespace edu.zennelor.Zaldetor.Jobs
 				ToughJobs.FailJob(0, job.WebServicesID, job.JobID, statement.Error.Message, job.Created_Table);
 				return;
 			}
-			EndJob(job.JobID, 5, statement.Rows, null, statement.CreatedTable != null ? statement.CreatedTable : job.Created_Table);
+			SqlFactory.nonselect_param(FinishJobStatement, new string[] { "@JOBID", "@ROWS", "@CTABLE" },
+				new SqlDbType[] { SqlDbType.BigInt, SqlDbType.BigInt, SqlDbType.VarChar }, new int[] { 0, 0, 255 },
+				new object[] { job.JobID, statement.Rows, statement.CreatedTable != null ? statement.CreatedTable : job.Created_Table });
 		}
 
 		private static bool IsMyDB(string target)
@@ -172,9 +166,13 @@ namespace edu.zennelor.Zaldetor.Jobs
 			return Convert.ToInt64(ds.Tables[0].Rows[0][0]);
 		}
 
-		private void EndJob(long jobid, int status, long rows, string message, string created)
+		/// <summary>
+		/// The table an INTO batch of the modified query creates (its last name part), or null.
+		/// </summary>
+		private static string CreatedTable(string mq)
 		{
-			SqlFactory.nonselect_param(EndJobStatement, endNames, endTypes, endSizes, new object[] { jobid, status, rows, message, created });
+			string created = FilterPower.GetSelectIntoTable(mq);
+			return created == null ? null : created.Substring(created.LastIndexOf('.') + 1);
 		}
 	}
 }
