@@ -37,7 +37,7 @@ partial class Conn
             bool func = j < t.Count && t[j].S == "(";
             int c = parts.Count;
             if (c == 1) r.Add(x);
-            else if (c == 2 && parts[0].Equals("dbo", StringComparison.OrdinalIgnoreCase)) r.Add(new Tok(T.QId, parts[1]));
+            else if (c == 2 && parts[0].Equals("dbo", StringComparison.OrdinalIgnoreCase)) r.Add(new Tok(func ? T.Word : T.QId, parts[1]));
             else if (c == 2) { r.Add(x); r.Add(t[i + 1]); r.Add(t[i + 2]); }
             else if (c == 3 && parts[0].Equals("dbo", StringComparison.OrdinalIgnoreCase)) { r.Add(new Tok(T.QId, parts[1])); r.Add(new Tok(T.Op, ".")); r.Add(new Tok(T.QId, parts[2])); }
             else

@@ -250,6 +250,7 @@ class Session
                 case 0x10: Login(data); break;
                 case 0x06: var a = new W(); a.Done(0xFD, 0x20, 0, 0); Send(a.M.ToArray()); break;
                 case 0x01: case 0x03: case 0x07: Request(type, data); break;
+                case 0x0E: Transaction(data); break;
                 default: Console.WriteLine($"unknown packet type {type}"); return;
             }
         }
@@ -305,6 +306,25 @@ class Session
         catch (Exception e) { var w = new W(); w.Msg(0xAA, 50000, 16, e.InnerException?.Message ?? e.Message); w.Done(0xFD, 2, 0, 0); reply = w.M.ToArray(); }
         if (attention) { var w = new W(); w.Done(0xFD, 0x20, 0, 0); reply = w.M.ToArray(); }
         Send(reply);
+    }
+
+    /// <summary>Transaction manager request (SqlConnection.BeginTransaction, Commit, Rollback).</summary>
+    void Transaction(byte[] d)
+    {
+        int req = BitConverter.ToUInt16(d, SkipHeaders(d));
+        var w = new W(); var id = BitConverter.GetBytes(1L);
+        try
+        {
+            conn.Tran(req == 5 ? "BEGIN" : req == 7 ? "COMMIT" : req == 8 ? "ROLLBACK" : null);
+            if (req is 5 or 7 or 8)
+            {
+                w.B(0xE3); w.U16(11); w.B(req == 5 ? 8 : req == 7 ? 9 : 10);
+                if (req == 5) { w.B(8); w.Bytes(id); w.B(0); } else { w.B(0); w.B(8); w.Bytes(id); }
+            }
+            w.Done(0xFD, 0, 0, 0);
+        }
+        catch (Exception e) { w = new W(); w.Msg(0xAA, 3902, 16, e.Message); w.Done(0xFD, 2, 0, 0); }
+        Send(w.M.ToArray());
     }
 
     static int SkipHeaders(byte[] d) => d.Length >= 4 ? (int)BitConverter.ToUInt32(d, 0) : 0;

@@ -667,6 +667,8 @@ partial class Conn
 
     void Exec(string sql, Dictionary<string, object> ps) => Query(sql, false, ps ?? new());
 
+    public void Tran(string sql) { if (sql != null) Exec(sql, null); }
+
     public string CurrentCatalog() => Catalog;
     public string CurrentLogin() => Login;
 }
