@@ -15,10 +15,11 @@ static class Program
         Engine.DataDir = Path.GetFullPath(args.Length > 1 ? args[1] : "/tmp/sql1433");
         Directory.CreateDirectory(Engine.DataDir);
         var existing = new HashSet<string>(Directory.GetFiles(Engine.DataDir, "*.db").Select(f => Path.GetFileName(f)));
-        if (args.Length > 2 && Directory.Exists(args[2])) Engine.RunScripts(args[2], existing);
         var l = new TcpListener(IPAddress.Loopback, port);
         l.Start();
+        if (args.Length > 2 && Directory.Exists(args[2])) Engine.RunScripts(args[2], existing);
         Console.WriteLine($"listening on 127.0.0.1:{port}, data in {Engine.DataDir}");
+        File.WriteAllText(Path.Combine(Engine.DataDir, "server.ready"), Environment.ProcessId.ToString());
         while (true)
         {
             var c = l.AcceptTcpClient();

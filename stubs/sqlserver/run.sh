@@ -27,11 +27,13 @@ fi
 if [ -f "$dir/server.pid" ] && kill -0 "$(cat "$dir/server.pid")" 2>/dev/null; then
     echo "already running (pid $(cat "$dir/server.pid"))"; exit 0
 fi
+rm -f "$dir/server.ready"
 nohup dotnet "$dll" "$port" "$dir" "$root/001_eduzennelorZaldetor/db" >>"$dir/server.log" 2>&1 </dev/null &
 echo $! >"$dir/server.pid"
-for _ in $(seq 300); do
-    if (echo >"/dev/tcp/127.0.0.1/$port") 2>/dev/null; then echo "SQL Server stand-in on 127.0.0.1,$port (data $dir, log $dir/server.log)"; exit 0; fi
-    kill -0 "$(cat "$dir/server.pid")" 2>/dev/null || { echo "stand-in failed to start:"; tail -20 "$dir/server.log"; exit 1; }
+for _ in $(seq 600); do
+    # the server writes server.ready once it listens
+    if [ -f "$dir/server.ready" ]; then echo "SQL Server stand-in on 127.0.0.1,$port (data $dir, log $dir/server.log)"; exit 0; fi
+    kill -0 "$(cat "$dir/server.pid")" 2>/dev/null || { echo "stand-in failed to start:"; tail -20 "$dir/server.log"; rm -f "$dir/server.pid"; exit 1; }
     sleep 0.1
 done
 echo "stand-in did not listen on $port"; exit 1
