@@ -66,7 +66,7 @@ namespace ms.aq.cview
 						members = html_factory.GetP1HTML(tci);
 						break;
 					default:
-						throw new Exception("Unknown plot type '"+Request.Params["loadptype"]+"'");
+						throw new Exception("Unknown plot type '"+type+"'");
 				}
 				this.onload = "window.parent.ptm.SetPlotType();window.parent.ceb.ReToggleAll();";
 				return; 
