@@ -198,7 +198,7 @@ static class Functions
                 101 => dt.ToString("MM/dd/yyyy", Inv), 103 => dt.ToString("dd/MM/yyyy", Inv), 108 => dt.ToString("HH:mm:ss", Inv),
                 112 => dt.ToString("yyyyMMdd", Inv), 120 => dt.ToString("yyyy-MM-dd HH:mm:ss", Inv), 121 => DtText(dt),
                 23 => dt.ToString("yyyy-MM-dd", Inv), 126 => dt.ToString("yyyy-MM-ddTHH:mm:ss.fff", Inv),
-                _ => dt.ToString("MMM dd yyyy", Inv).Replace(" 0", "  ") + dt.ToString("h:mmtt", Inv).PadLeft(7),
+                _ => dt.ToString("MMM dd yyyy", Inv).Replace(" 0", "  ") + " " + dt.ToString("h:mmtt", Inv).PadLeft(7),
             };
         return Coerce(Kind.Str, v, "");
     }

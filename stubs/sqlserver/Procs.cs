@@ -159,7 +159,7 @@ partial class Conn
             }
             o.Count(count);
         }
-        catch (SqlError e) { o.Error(e.Number, e.Message); }
+        catch (Exception e) { o.Error((e as SqlError)?.Number ?? 50000, e.Message); }
         o.Finish();
     }
 }

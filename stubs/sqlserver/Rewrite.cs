@@ -99,6 +99,15 @@ partial class Conn
                             }
                         }
                         break;
+                    case "cast":   // SQLite's CAST to a date type would keep only the number in front
+                        int asAt = g.FindLastIndex(y => y.Is("as"));
+                        if (asAt > 0 && asAt + 1 < g.Count && Functions.KindOfDecl(g[asAt + 1].S) == Kind.Dt)
+                        {
+                            var type = new Tok(T.Str, g[asAt + 1].S.ToLowerInvariant());
+                            g.RemoveRange(asAt, g.Count - asAt); g.Insert(0, type); g.Insert(1, new Tok(T.Op, ","));
+                            xs[i] = new Tok(T.Word, "tconvert");
+                        }
+                        break;
                     case "isnull": xs[i] = new Tok(T.Word, "ifnull"); break;
                     case "len": xs[i] = new Tok(T.Word, "tlen"); break;
                     case "substring": xs[i] = new Tok(T.Word, "substr"); break;

@@ -298,7 +298,7 @@ partial class Conn
         var o = new Out(w, false); cancel = false;
         if (Trace) Console.WriteLine($"[{Catalog}] batch: {text}");
         try { vars.Clear(); RunText(text, o); }
-        catch (SqlError e) { o.Error(e.Number, e.Message); }
+        catch (Exception e) { o.Error((e as SqlError)?.Number ?? 50000, e.Message); }
         finally { DropTableVars(); }
         o.Finish();
     }
@@ -358,7 +358,7 @@ partial class Conn
             if (handle > 0) { w.B(0xAC); w.U16(0); w.BVar(ps[0].name); w.B(1); w.U32(0); w.U16(1); w.B(0x26); w.B(4); w.B(4); w.U32(handle); }
             w.Done(0xFE, 0, 0xE0, 0);
         }
-        catch (SqlError e) { o.Error(e.Number, e.Message); w.Done(0xFE, 2, 0xE0, 0); }
+        catch (Exception e) { o.Error((e as SqlError)?.Number ?? 50000, e.Message); w.Done(0xFE, 2, 0xE0, 0); }
         finally { DropTableVars(); }
     }
 
@@ -578,6 +578,7 @@ partial class Conn
     void ExecStmt(List<Tok> s, int at, Out o)
     {
         if (s.Count > at + 1 && s[at].K == T.Var && s[at + 1].S == "=") at += 2;
+        if (at < s.Count && s[at].S == "(") { RunText(Convert.ToString(Scalar(s.Skip(at).ToList())), o); return; }   // exec ('sql')
         var nameParts = new List<string>();
         while (at < s.Count && (s[at].IsName || s[at].S == "."))
         {
