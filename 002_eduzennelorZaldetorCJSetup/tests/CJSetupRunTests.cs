@@ -89,13 +89,18 @@ insert into users values (1, 'mh', @cat2)", c);
             // Three catalog rows (two on the SKY servers, one MyDB), each mapped in every catalog.
             Assert.AreEqual(9, Count(first, "Creating ["), first);
             StringAssert.Contains((host2 + ".reader").PadLeft(25), first);
-            Assert.AreEqual(0, Count(first, "ERROR"), first);
-            Assert.AreEqual(0, Count(first, "Exception"), first);
+            // Nothing else: no error line and no login failure message (printed without prefix).
+            Assert.AreEqual(2 + 4 + 9, Lines(first), first);
 
             // A second run finds every link there ("already exists") and says nothing about it.
             string second = Run();
             Assert.AreEqual(0, Count(second, "ERROR"), second);
-            Assert.AreEqual(first.Split('\n').Length, second.Split('\n').Length, second);
+            Assert.AreEqual(2 + 4 + 9, Lines(second), second);
+        }
+
+        static int Lines(string text)
+        {
+            return text.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Length;
         }
     }
 }
