@@ -5,7 +5,7 @@ partial class Conn
     { "select", "from", "where", "and", "or", "not", "as", "on", "when", "then", "else", "end", "like", "in", "is", "between",
       "group", "order", "by", "having", "union", "except", "intersect", "all", "into", "values", "set", "join", "inner", "left",
       "right", "outer", "cross", "full", "asc", "desc", "limit", "escape", "exists", "distinct", "top", "collate", "insert",
-      "update", "delete", "create", "table", "exec", "declare", "with", "primary", "key", "references", "default", "null_if_never" };
+      "update", "delete", "create", "table", "exec", "declare", "with", "primary", "key", "references", "default" };
 
     static readonly HashSet<string> ListEnd = new(StringComparer.OrdinalIgnoreCase)
     { "from", "into", "where", "group", "order", "having", "union", "except", "intersect", "limit", "option", "for" };
@@ -13,7 +13,7 @@ partial class Conn
     public string Rewrite(List<Tok> s)
     {
         var t = Lexer.Tree(Names(s));
-        Level(t, true);
+        Level(t);
         return Lexer.Render(t);
     }
 
@@ -54,9 +54,9 @@ partial class Conn
     }
 
     /// <summary>One parenthesis level (groups first): functions, TOP, `alias = expr`, string `+`.</summary>
-    void Level(List<Tok> xs, bool top)
+    void Level(List<Tok> xs)
     {
-        foreach (var x in xs) if (x.Kids != null) Level(x.Kids, false);
+        foreach (var x in xs) if (x.Kids != null) Level(x.Kids);
         for (int i = 0; i < xs.Count; i++)
         {
             var x = xs[i];

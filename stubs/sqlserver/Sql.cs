@@ -389,7 +389,7 @@ partial class Conn
             case "begin": case "commit": case "rollback":
                 if (s.Count > 1 && s[1].Is("try") || s.Count > 1 && s[1].Is("catch") || s.Count == 1 && first == "begin") return;
                 Run(first == "begin" ? "BEGIN" : first.ToUpperInvariant(), o); return;
-            case "truncate": Run("DELETE FROM " + Rewrite(s.Skip(2).ToList()), o, false); return;
+            case "truncate": Run("DELETE FROM " + Rewrite(s.Skip(2).ToList()), o); return;
             case "create":
                 if (s[1].Is("database")) { CreateDatabase(s[2].S); return; }
                 if (s[1].Is("table")) { CreateTable(s.Skip(2).ToList(), false); return; }
@@ -406,7 +406,7 @@ partial class Conn
                 if (first.StartsWith("sp_") || first.StartsWith("xp_")) { ExecStmt(s, 0, o); return; }
                 break;
         }
-        Run(Rewrite(s), o, first == "select");
+        Run(Rewrite(s), o);
     }
 
     static int IndexAtTop(List<Tok> s, string word)
@@ -561,7 +561,7 @@ partial class Conn
                 if (df > 0 && df + 2 < d.Count && d[df + 1].K == T.Word && d[df + 2].Kids != null)
                 { d[df + 1] = new Tok(T.Op, "()", new List<Tok> { d[df + 1], d[df + 2] }); d.RemoveAt(df + 2); }
             }
-            Level(d, false);
+            Level(d);
             defs.Add(Lexer.Render(d));
         }
         Exec("CREATE " + (isTemp ? "TEMP " : "") + "TABLE " + name + " (" + string.Join(", ", defs) + ")", null);
@@ -603,7 +603,7 @@ partial class Conn
 
     // ---------------------------------------------------------------- running SQLite
 
-    public void Run(string sql, Out o, bool select = true)
+    public void Run(string sql, Out o)
     {
         var r = Query(sql, true);
         if (r.Names.Count > 0) o.Rows(r);
