@@ -27,8 +27,8 @@ namespace edu.zennelor.Zaldetor.Util {
 			this.keepResults = keepResults;
 			this.hostIP = hostIP;
 			this.cString = virtualHost.CString;
-			// The queue is the server's time limit in minutes.
-			this.TimeOut = virtualHost.Queue * 60 * 1000;
+			// The job's estimate is its queue, the time limit in minutes.
+			this.TimeOut = job.Estimate * 60 * 1000;
 		}
 
 		/// <summary>
@@ -49,15 +49,18 @@ namespace edu.zennelor.Zaldetor.Util {
 		}
 
 		public override void Cancel(object state, System.Timers.ElapsedEventArgs args) {
-			base.Cancel(state, args);
 			StopCommand();
+			base.Cancel(state, args);
 		}
 
 		public override void TimerCancel(object state, System.Timers.ElapsedEventArgs args) {
-			base.TimerCancel(state, args);
 			StopCommand();
+			base.TimerCancel(state, args);
 		}
 
+		/// <summary>
+		/// Stops the running statement on its server before QueryObject aborts the query thread.
+		/// </summary>
 		private void StopCommand() {
 			try { if (command != null) command.Cancel(); }
 			catch { }

@@ -275,11 +275,11 @@ namespace edu.zennelor.Zaldetor.Util
 			}
 			finally 
 			{
-				// Each close is guarded on its own so a failure closing the stream still lets the
-				// writer close, and no close error hides the original exception.
-				try { writer.BaseStream.Close(); }
-				catch {}
+				// Each close is guarded on its own so a failure closing the writer (which flushes it)
+				// still lets the stream close, and no close error hides the original exception.
 				try { writer.Close();}
+				catch {}
+				try { writer.BaseStream.Close(); }
 				catch {}
 			}
 		}
