@@ -220,6 +220,8 @@ class Session
             var h = pendingHeader ?? new byte[8];
             if (pendingHeader == null) ReadFull(h, 0, 8);
             pendingHeader = null;
+            // A pooled connection's first request asks for a reset (status 0x08/0x10).
+            if (ms.Length == 0 && (h[1] & 0x18) != 0 && h[0] != 6) conn.Reset();
             type = h[0]; int len = h[2] << 8 | h[3];
             var body = new byte[len - 8]; ReadFull(body, 0, body.Length); ms.Write(body);
             if ((h[1] & 1) != 0) break;

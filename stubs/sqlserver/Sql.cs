@@ -254,8 +254,20 @@ partial class Conn
 
     public void Interrupt() { cancel = true; if (db != null) raw.sqlite3_interrupt(db.Handle); }
 
+    string loginCatalog;
+
+    /// <summary>sp_reset_connection: temp tables go, options and catalog return to the login's.</summary>
+    public void Reset()
+    {
+        nocount = fmtonly = false; prepared.Clear();
+        if (!Catalog.Equals(loginCatalog, StringComparison.OrdinalIgnoreCase)) { Use(loginCatalog); return; }
+        foreach (var t in Query("SELECT name FROM temp.sqlite_master WHERE type = 'table' AND name <> 'systypes'", false).Rows)
+            Exec("DROP TABLE temp.\"" + ((string)t[0]).Replace("\"", "\"\"") + "\"", null);
+    }
+
     public void Use(string cat)
     {
+        loginCatalog ??= cat;
         lock (Engine.Lock)
         {
             if (!Engine.Exists("master")) Engine.Create("master");
