@@ -282,7 +282,8 @@ class Session
     }
 
     /// <summary>Runs a request on a worker while this thread sends a non-final DONE(MORE) packet
-    /// every ~250 ms and watches for an ATTENTION packet, so that SqlCommand.Cancel is prompt.</summary>
+    /// every ~50 ms and watches for an ATTENTION packet: Mono's Cancel() can send only while its
+    /// reader is between packets (TDS.md), so frequent packets make it prompt (~0.1-0.3 s).</summary>
     void Request(int type, byte[] data)
     {
         var task = Task.Run(() =>
@@ -293,21 +294,21 @@ class Session
             else conn.BulkLoad(w, new R(data));
             return w.M.ToArray();
         });
-        bool attention = false; int tick = 0;
+        bool attention = false;
         while (!task.Wait(50))
         {
-            if (++tick % 5 == 0 && !attention) { var k = new W(); k.Done(0xFD, 1, 0, 0); Send(k.M.ToArray(), false); }
+            if (!attention) { var k = new W(); k.Done(0xFD, 1, 0, 0); Send(k.M.ToArray(), false); }
             while (!attention && client.Available >= 8)
             {
                 var h = new byte[8]; ReadFull(h, 0, 8);
-                if (h[0] == 6) { attention = true; conn.Interrupt(); }
+                if (h[0] == 6) { attention = true; conn.Interrupt(); if (Conn.Trace) Console.WriteLine($"{DateTime.Now:HH:mm:ss.fff} attention"); }
                 else { pendingHeader = h; break; }
             }
         }
         byte[] reply;
         try { reply = task.Result; }
         catch (Exception e) { var w = new W(); w.Msg(0xAA, 50000, 16, e.InnerException?.Message ?? e.Message); w.Done(0xFD, 2, 0, 0); reply = w.M.ToArray(); }
-        if (attention) { var w = new W(); w.Done(0xFD, 0x20, 0, 0); reply = w.M.ToArray(); }
+        if (attention) { var w = new W(); w.Done(0xFD, 0x20, 0, 0); reply = w.M.ToArray(); if (Conn.Trace) Console.WriteLine($"{DateTime.Now:HH:mm:ss.fff} attention answered"); }
         Send(reply);
     }
 

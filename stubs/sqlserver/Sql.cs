@@ -112,6 +112,7 @@ static class Lexer
                 string first = cur[0].S.ToLowerInvariant(); var prev = cur[^1];
                 bool cont = prev.Is("union") || prev.Is("all") || prev.Is("except") || prev.Is("intersect") || prev.Is("(") || (prev.Is("on") && (x.Is("delete") || x.Is("update")))
                     || (x.Is("select") && (first == "insert" || first == "with") && !Has("select") && !Has("values"))
+                    || ((x.Is("insert") || x.Is("update") || x.Is("delete")) && first == "with" && top.Count(t => t.Kids == null && t.K == T.Word && Starters.Contains(t.S)) == 1)
                     || (x.Is("select") && first == "create" && Has("view"))
                     || ((x.Is("exec") || x.Is("execute")) && first == "insert" && !Has("select"))
                     || (x.Is("set") && first == "update" && !Has("set"))
