@@ -38,5 +38,14 @@ for proj in 0*/*.csproj; do
   i=$(echo "$line" | sed -E 's/.*Inconclusive: ([0-9]+).*/\1/')
   passed=$((passed + n - e - f - i)); failed=$((failed + e + f))
 done
+# The console programs: stress checks the Users rules (exit 0, no FAIL), debugCL runs.
+for exe in 008_stress/bin/Debug/net48/stress.exe 005_debugCL/bin/Debug/net48/debugCL.exe; do
+  log="$run/$(basename "$exe").log"
+  if mono "$exe" > "$log" 2>&1 < /dev/null && ! grep -q FAIL "$log"; then
+    echo "== $exe: ok"; passed=$((passed + 1))
+  else
+    echo "== $exe: FAILED"; tail -n 20 "$log"; failed=$((failed + 1))
+  fi
+done
 echo "$passed passed, $failed failed"
 [ "$failed" = 0 ] && [ "$rc" = 0 ]

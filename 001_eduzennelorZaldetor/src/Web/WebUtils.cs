@@ -13,13 +13,13 @@ namespace edu.zennelor.Zaldetor.Web
 
 		public static void CheckLoggedIn(HttpSessionState session, HttpResponse response, HttpRequest request)
 		{
-			CheckLoggedIn(session, response, request, false, "");
+			CheckLoggedIn(session, response, request, false, "~/");
 		}
 
 		/// <summary>
 		/// Without Session["USER"] the visitor goes to the sign-in page, which sends him back to
 		/// this page afterwards, and the request ends here. path is the prefix to the sign-in page
-		/// ("../" from /cview/). The one caller passing flag passes false; nothing says what true
+		/// ("../" from /cview/; the short form uses the application root). The one caller passing flag passes false; nothing says what true
 		/// would do, so it changes nothing.
 		/// </summary>
 		public static void CheckLoggedIn(HttpSessionState session, HttpResponse response, HttpRequest request, bool flag, string path)
