@@ -9,8 +9,6 @@ namespace edu.zennelor.Zaldetor.Web
 	/// </summary>
 	public class WebUtils
 	{
-		public const string LOGIN_PAGE = "login.aspx";
-
 		public static void CheckLoggedIn(HttpSessionState session, HttpResponse response, HttpRequest request)
 		{
 			CheckLoggedIn(session, response, request, false, "~/");
@@ -25,7 +23,7 @@ namespace edu.zennelor.Zaldetor.Web
 		public static void CheckLoggedIn(HttpSessionState session, HttpResponse response, HttpRequest request, bool flag, string path)
 		{
 			if (session["USER"] == null)
-				response.Redirect(path + LOGIN_PAGE + "?ReturnUrl=" + HttpUtility.UrlEncode(request.RawUrl), true);
+				response.Redirect(path + "login.aspx?ReturnUrl=" + HttpUtility.UrlEncode(request.RawUrl), true);
 		}
 	}
 }
