@@ -30,7 +30,7 @@ namespace edu.zennelor.Zaldetor.Tests
 
 			public string Get(string path)
 			{
-				return Send(path, null, null);
+				return Send(path, null);
 			}
 
 			public string Submit(string path, params string[] fields)
@@ -45,17 +45,17 @@ namespace edu.zennelor.Zaldetor.Tests
 				}
 				for (int i = 0; i < fields.Length; i += 2)
 					form.Append(HttpUtility.UrlEncode(fields[i]) + "=" + HttpUtility.UrlEncode(fields[i + 1]) + "&");
-				return Send(path, form.ToString(), "application/x-www-form-urlencoded");
+				return Send(path, form.ToString());
 			}
 
-			public string Send(string path, string data, string type)
+			public string Send(string path, string data)
 			{
 				HttpWebRequest req = (HttpWebRequest)WebRequest.Create(site + path);
 				req.CookieContainer = jar;
 				if (data != null)
 				{
 					req.Method = "POST";
-					req.ContentType = type;
+					req.ContentType = "application/x-www-form-urlencoded";
 					byte[] b = Encoding.UTF8.GetBytes(data);
 					using (Stream s = req.GetRequestStream()) s.Write(b, 0, b.Length);
 				}
