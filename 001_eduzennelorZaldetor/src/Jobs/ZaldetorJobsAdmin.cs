@@ -13,10 +13,6 @@ namespace edu.zennelor.Zaldetor.Jobs
             "update jobs set status = @Status, message = @Message, timeend = getdate() " +
             "where jobid = @JobID and webservicesid = @WebServicesID";
 
-        public ZaldetorJobsAdmin()
-        {
-        }
-
         /// <summary>
         /// Marks the job cancelled (status 3).
         /// </summary>
