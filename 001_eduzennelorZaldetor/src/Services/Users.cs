@@ -17,8 +17,6 @@ namespace edu.zennelor.Zaldetor.Services
 	{
 		public const string ADMIN_PRIVILEGE = "admin";
 
-		private ZaldetorUsers zusers = new ZaldetorUsers();
-
 		/// <summary>
 		/// filter is "wsid : N" for account N, or null or empty for the caller's own.
 		/// </summary>
@@ -36,7 +34,7 @@ namespace edu.zennelor.Zaldetor.Services
 				target = long.Parse(parts[1].Trim());
 			}
 			Authorize(wsid, password, target);
-			return DataConverter.dataSet2CJUser(SqlFactory.select(JobUsers.FindUserStatement + "where webservicesid = " + target));
+			return DataConverter.dataSet2CJUser(Account(target));
 		}
 
 		/// <summary>
@@ -47,7 +45,7 @@ namespace edu.zennelor.Zaldetor.Services
 		public bool UpdateAccount(long wsid, string password, CJUser user)
 		{
 			User caller = Authorize(wsid, password, user.WebServicesID);
-			User old = zusers.FindUser(ID.SERVICE_ID, " webservicesid = " + user.WebServicesID)[0];
+			User old = DataConverter.dataSet2User(Account(user.WebServicesID))[0];
 			JobUsers ju = new JobUsers();
 			ju.SetValue(JobUsers.USERID, user.UserID);
 			ju.SetValue(JobUsers.NAME, user.Name);
@@ -66,7 +64,7 @@ namespace edu.zennelor.Zaldetor.Services
 		/// </summary>
 		private User Authorize(long wsid, string password, long target)
 		{
-			User[] u = zusers.FindUser(ID.SERVICE_ID, " webservicesid = " + wsid);
+			User[] u = DataConverter.dataSet2User(Account(wsid));
 			if (u.Length == 0 || password == null || u[0].PWEncrypted != ZaldetorUsers.HashPassword(password))
 			{
 				throw new ZaldetorJobsException("Wrong user id or password.");
@@ -76,6 +74,16 @@ namespace edu.zennelor.Zaldetor.Services
 				throw new ZaldetorJobsException("You may not access account " + target + ".");
 			}
 			return u[0];
+		}
+
+		/// <summary>
+		/// The users row of account wsid.
+		/// </summary>
+		private static DataSet Account(long wsid)
+		{
+			JobUsers ju = new JobUsers();
+			ju.SetValue(JobUsers.WEB_SERVICES_ID, wsid);
+			return SqlFactory.select(ju, JobUsers.FindUserStatement + "where webservicesid = @WebServicesID");
 		}
 
 		private static bool IsAdmin(User u)
