@@ -92,6 +92,9 @@ namespace ms.aq.cview.tests
 		[Test]
 		public void UnknownPlotTypeFails()
 		{
+			jar = new CookieContainer();
+			Get("cview/load_members.aspx?loadptype=1&type=p1&atab=stars");
+			StringAssert.StartsWith("/login.aspx?ReturnUrl=", url);
 			SignedIn("cview/Default.aspx");
 			WebException e = Assert.Throws<WebException>(delegate { Get("cview/load_members.aspx?loadptype=1&type=p9&atab=stars"); });
 			using (StreamReader r = new StreamReader(e.Response.GetResponseStream()))
