@@ -89,8 +89,9 @@ namespace edu.zennelor.Zaldetor.Jobs
 		public Job[] FindJob(long wsid, string where)
 		{
 			string qry = "select * from jobs where (" + where + ")";
-			if (wsid != ID.SERVICE_ID) { qry += " and webservicesid = " + wsid; }
-			return DataConverter.dataSet2Job(SqlFactory.select(qry));
+			if (wsid != ID.SERVICE_ID) { qry += " and webservicesid = @WSID"; }
+			return DataConverter.dataSet2Job(SqlFactory.select_param(qry, new string[] { "@WSID" }, new SqlDbType[] { SqlDbType.BigInt },
+				new int[] { 0 }, new object[] { wsid }));
 		}
 
 		/// <summary>
@@ -100,10 +101,10 @@ namespace edu.zennelor.Zaldetor.Jobs
 		public DataSet FindJobWithStatusDataSet(long wsid, int setSize, int position, string columns, string where, bool count, int timeout)
 		{
 			string qry = "select " + (count ? "count(*)" : columns) + "\r\nfrom jobs j, status s\r\nwhere j.status = s.status";
-			if (wsid != ID.SERVICE_ID) { qry += " and j.webservicesid = " + wsid; }
+			if (wsid != ID.SERVICE_ID) { qry += " and j.webservicesid = @WSID"; }
 			if (where != null && where.Trim().Length > 0) { qry += " and (" + where + ")"; }
 			if (!count) { qry += "\r\norder by j.jobid desc"; }
-			SqlCommand com = new SqlCommand(qry);
+			SqlCommand com = SqlFactory.command(qry, new string[] { "@WSID" }, new SqlDbType[] { SqlDbType.BigInt }, new int[] { 0 }, new object[] { wsid });
 			com.CommandTimeout = timeout;
 			return count ? SqlFactory.select(com) : SqlFactory.select(com, position, setSize);
 		}

@@ -31,8 +31,9 @@ namespace edu.zennelor.Zaldetor.Users
 		public User[] FindUser(long id, string where)
 		{
 			string qry = JobUsers.FindUserStatement + "where (" + where + ")";
-			if (id != ID.SERVICE_ID) { qry += " and webservicesid = " + id; }
-			return DataConverter.dataSet2User(SqlFactory.select(qry));
+			if (id != ID.SERVICE_ID) { qry += " and webservicesid = @ID"; }
+			return DataConverter.dataSet2User(SqlFactory.select_param(qry, new string[] { "@ID" }, new SqlDbType[] { SqlDbType.BigInt },
+				new int[] { 0 }, new object[] { id }));
 		}
 
 		public long GetWebServiceId(long id, string userId)
