@@ -68,13 +68,13 @@ static class Functions
                 }
                 k = !any ? Kind.I32 : blob ? Kind.Bin : text ? (dates ? Kind.Dt : Kind.Str) : real ? Kind.F64 : big ? Kind.I64 : Kind.I32;
             }
-            foreach (var row in r.Rows) row[i] = Coerce(k.Value, row[i], r.Names[i]);
+            foreach (var row in r.Rows) row[i] = Coerce(k.Value, row[i]);
             if (k == Kind.Str && r.Rows.Any(row => row[i] is string s && s.Length > 4000)) k = Kind.StrMax;
             r.Kinds.Add(k.Value);
         }
     }
 
-    public static object Coerce(Kind k, object v, string col)
+    public static object Coerce(Kind k, object v)
     {
         if (v == null) return null;
         switch (k)
@@ -138,9 +138,9 @@ static class Functions
     {
         c.CreateFunction("getdate", () => DtText(DateTime.Now));
         c.CreateFunction("getutcdate", () => DtText(DateTime.UtcNow));
-        c.CreateFunction("db_name", () => conn.CurrentCatalog());
-        c.CreateFunction("user_name", () => conn.CurrentLogin());
-        c.CreateFunction("suser_sname", () => conn.CurrentLogin());
+        c.CreateFunction("db_name", () => conn.Catalog);
+        c.CreateFunction("user_name", () => conn.Login);
+        c.CreateFunction("suser_sname", () => conn.Login);
         c.CreateFunction("newid", () => Guid.NewGuid().ToString().ToUpperInvariant());
         c.CreateFunction("datediff", (string u, object a, object b) => DateDiff(u, ParseDt(N(a)), ParseDt(N(b))));
         c.CreateFunction("datepart", (string u, object a) => ParseDt(N(a)) is DateTime d ? DatePart(u, d) : (long?)null);
@@ -185,11 +185,11 @@ static class Functions
         {
             case "int": case "bigint": case "smallint": case "tinyint":
                 return v is string s ? (long.TryParse(s.Trim(), out var l) ? l : throw new Exception($"Conversion failed when converting the varchar value '{s}' to data type int.")) : Convert.ToInt64(Math.Truncate(Convert.ToDouble(v)));
-            case "float": case "real": case "decimal": case "numeric": case "money": return Convert.ToDouble(Coerce(Kind.F64, v, ""));
-            case "bit": return Convert.ToDouble(Coerce(Kind.F64, v, "")) != 0 ? 1L : 0L;
+            case "float": case "real": case "decimal": case "numeric": case "money": return Convert.ToDouble(Coerce(Kind.F64, v));
+            case "bit": return Convert.ToDouble(Coerce(Kind.F64, v)) != 0 ? 1L : 0L;
             case "datetime": case "smalldatetime": case "datetime2": return ParseDt(v) is DateTime d ? DtText(d) : throw new Exception("Conversion failed when converting date and/or time from character string.");
             case "date": return ParseDt(v) is DateTime d2 ? d2.ToString("yyyy-MM-dd", Inv) : null;
-            case "varbinary": case "binary": return Coerce(Kind.Bin, v, "");
+            case "varbinary": case "binary": return Coerce(Kind.Bin, v);
         }
         if (v is double f) return f.ToString(Math.Abs(f) >= 1e6 || (f != 0 && Math.Abs(f) < 1e-4) ? "0.#####e+000" : "0.#####", Inv);
         if (v is string t && DateLike.IsMatch(t) && t.Length > 10 && ParseDt(t) is DateTime dt)
@@ -200,7 +200,7 @@ static class Functions
                 23 => dt.ToString("yyyy-MM-dd", Inv), 126 => dt.ToString("yyyy-MM-ddTHH:mm:ss.fff", Inv),
                 _ => dt.ToString("MMM dd yyyy", Inv).Replace(" 0", "  ") + " " + dt.ToString("h:mmtt", Inv).PadLeft(7),
             };
-        return Coerce(Kind.Str, v, "");
+        return Coerce(Kind.Str, v);
     }
 
     static string Unit(string u) => u.ToLowerInvariant() switch
@@ -266,7 +266,7 @@ static class Errors
                       : new SqlError(2601, $"Cannot insert duplicate key row in object 'dbo.{t}' with unique index 'IX_{t}'.");
         }
         if ((x = Regex.Match(m, @"^NOT NULL constraint failed: (\w+)\.(\w+)")).Success)
-            return new SqlError(515, $"Cannot insert the value NULL into column '{x.Groups[2].Value}', table '{c?.CurrentCatalog()}.dbo.{x.Groups[1].Value}'; column does not allow nulls. INSERT fails.");
+            return new SqlError(515, $"Cannot insert the value NULL into column '{x.Groups[2].Value}', table '{c?.Catalog}.dbo.{x.Groups[1].Value}'; column does not allow nulls. INSERT fails.");
         if ((x = Regex.Match(m, "^no such function: (.+)$")).Success) return new SqlError(195, $"'{x.Groups[1].Value}' is not a recognized built-in function name.");
         if ((x = Regex.Match(m, "^near \"(.+?)\": syntax error")).Success) return new SqlError(102, $"Incorrect syntax near '{x.Groups[1].Value}'.");
         if (m.Contains("incomplete input")) return new SqlError(102, "Incorrect syntax near the end of the statement.");

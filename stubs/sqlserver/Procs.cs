@@ -126,10 +126,7 @@ partial class Conn
     /// <summary>"insert bulk T ([a] Int, ...)": remembers the target for the BulkLoad message.</summary>
     void InsertBulk(List<Tok> s)
     {
-        var tree = Lexer.Tree(s.Skip(2).ToList());
-        int g = tree.FindIndex(x => x.Kids != null);
-        bulkTable = Rewrite(Lexer.Lex(string.Join("", tree.Take(g < 0 ? tree.Count : g).Select(x => x.K == T.QId ? "[" + x.S + "]" : x.S))));
-        bulkCols = g < 0 ? null : Lexer.SplitComma(tree[g].Kids).Select(d => d[0].S).ToList();
+        bulkTable = Rewrite(s.Skip(2).TakeWhile(x => !(x.K == T.Op && x.S == "(")).ToList());
     }
 
     /// <summary>BulkLoad message: COLMETADATA, ROW tokens, DONE; inserts the rows into the table

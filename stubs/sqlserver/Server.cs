@@ -43,9 +43,9 @@ class W
     public static readonly byte[] Coll = { 0x09, 0x04, 0xd0, 0x00, 0x34 };
 
     public void Done(int tok, int status, int cmd, long count) { B(tok); U16(status); U16(cmd); U64(count); }
-    public void Msg(int tok, int number, int cls, string msg, int state = 1)
+    public void Msg(int tok, int number, int cls, string msg)
     {
-        var w = new W(); w.U32(number); w.B(state); w.B(cls); w.UsVar(msg); w.BVar("stub"); w.BVar(""); w.U32(1);
+        var w = new W(); w.U32(number); w.B(1); w.B(cls); w.UsVar(msg); w.BVar("stub"); w.BVar(""); w.U32(1);
         B(tok); U16((int)w.M.Length); Bytes(w.M.ToArray());
     }
     public void Env(int type, string nv, string ov)

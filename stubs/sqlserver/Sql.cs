@@ -228,7 +228,7 @@ class Out
     }
     public void Count(long n) => Done(NoCount ? 0 : 0x10, 0xC3, n);
     public void Info(string m) => W.Msg(0xAB, 0, 0, m);
-    public void Error(int number, string m, int cls = 16) { W.Msg(0xAA, number, cls, m); lastDone = (int)W.M.Length; W.Done(Proc ? 0xFF : 0xFD, 3, 0, 0); }
+    public void Error(int number, string m) { W.Msg(0xAA, number, 16, m); lastDone = (int)W.M.Length; W.Done(Proc ? 0xFF : 0xFD, 3, 0, 0); }
     /// <summary>Clears MORE on the last DONE (or writes a final one).</summary>
     public void Finish()
     {
@@ -249,7 +249,7 @@ partial class Conn
     readonly HashSet<string> tableVars = new(StringComparer.OrdinalIgnoreCase);
     readonly Dictionary<int, (string decl, string stmt)> prepared = new();
     bool nocount, fmtonly; volatile bool cancel;
-    string bulkTable; List<string> bulkCols;
+    string bulkTable;
 
     public static readonly bool Trace = Environment.GetEnvironmentVariable("SQLSTUB_TRACE") == "1";
 
@@ -390,7 +390,7 @@ partial class Conn
         string first = s[0].K == T.Word ? s[0].S.ToLowerInvariant() : "";
         switch (first)
         {
-            case "set": SetStmt(s, o); return;
+            case "set": SetStmt(s); return;
             case "declare": Declare(s); return;
             case "exec": case "execute": ExecStmt(s, 1, o); return;
             case "use": Use(s[1].S); return;
@@ -434,7 +434,7 @@ partial class Conn
         return -1;
     }
 
-    void SetStmt(List<Tok> s, Out o)
+    void SetStmt(List<Tok> s)
     {
         if (s.Count > 2 && s[1].K == T.Var && s[2].S == "=") { vars[s[1].S] = Scalar(s.Skip(3).ToList()); return; }
         bool on = s[^1].Is("on");
@@ -682,7 +682,4 @@ partial class Conn
     void Exec(string sql, Dictionary<string, object> ps) => Query(sql, false, ps ?? new());
 
     public void Tran(string sql) { if (sql != null) Exec(sql, null); }
-
-    public string CurrentCatalog() => Catalog;
-    public string CurrentLogin() => Login;
 }
