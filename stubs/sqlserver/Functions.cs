@@ -8,13 +8,13 @@ using SQLitePCL;
 static class Functions
 {
     static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
-    public static readonly (string name, int xtype, int len)[] Types =
+    public static readonly (string name, int xtype)[] Types =
     {
-        ("bigint", 127, 8), ("binary", 173, 8000), ("bit", 104, 1), ("char", 175, 8000), ("date", 40, 3), ("datetime", 61, 8),
-        ("datetime2", 42, 8), ("decimal", 106, 17), ("float", 62, 8), ("image", 34, 16), ("int", 56, 4), ("money", 60, 8),
-        ("nchar", 239, 8000), ("ntext", 99, 16), ("numeric", 108, 17), ("nvarchar", 231, 8000), ("real", 59, 4),
-        ("smalldatetime", 58, 4), ("smallint", 52, 2), ("smallmoney", 122, 4), ("text", 35, 16), ("tinyint", 48, 1),
-        ("uniqueidentifier", 36, 16), ("varbinary", 165, 8000), ("varchar", 167, 8000), ("xml", 241, -1),
+        ("bigint", 127), ("binary", 173), ("bit", 104), ("char", 175), ("date", 40), ("datetime", 61),
+        ("datetime2", 42), ("decimal", 106), ("float", 62), ("image", 34), ("int", 56), ("money", 60),
+        ("nchar", 239), ("ntext", 99), ("numeric", 108), ("nvarchar", 231), ("real", 59),
+        ("smalldatetime", 58), ("smallint", 52), ("smallmoney", 122), ("text", 35), ("tinyint", 48),
+        ("uniqueidentifier", 36), ("varbinary", 165), ("varchar", 167), ("xml", 241),
     };
 
     static string Base(string decl) => (decl ?? "").Split('(')[0].Trim().ToLowerInvariant();
@@ -157,11 +157,6 @@ static class Functions
         c.CreateFunction("tplus", (object a, object b) => Plus(N(a), N(b)));
         c.CreateFunction("tconvert", (object[] a) => ConvertTo((string)a[0], N(a[1]), a.Length > 2 && N(a[2]) != null ? Convert.ToInt32(a[2]) : 0));
         c.CreateFunction("xtype", (string d) => (long)(Types.FirstOrDefault(t => t.name == Base(d)).xtype));
-        c.CreateFunction("xlength", (string d) =>
-        {
-            var m = Regex.Match(Regex.Replace(d ?? "", @"\s", ""), @"\((-?\d+)"); int n = m.Success ? int.Parse(m.Groups[1].Value) : Types.FirstOrDefault(t => t.name == Base(d)).len;
-            return (long)(Base(d).StartsWith("n") && n > 0 ? n * 2 : n);
-        });
     }
 
     static object Plus(object a, object b)

@@ -68,8 +68,6 @@ partial class Conn
                 {
                     "@@identity" => new Tok(T.Word, "last_insert_rowid()"),
                     "@@rowcount" => new Tok(T.Word, "changes()"),
-                    "@@spid" => new Tok(T.Num, "51"),
-                    "@@version" => new Tok(T.Str, "Microsoft SQL Server stand-in (SQLite " + SQLitePCL.raw.sqlite3_libversion().utf8_to_string() + ")"),
                     "@@servername" => new Tok(T.Str, ServerName),
                     _ => new Tok(T.Num, "0"),
                 };

@@ -282,15 +282,13 @@ partial class Conn
         Functions.Register(db, this);
         Exec("PRAGMA journal_mode=WAL", null);
         Exec("INSERT OR IGNORE INTO main.__users VALUES(@l)", new() { ["@l"] = Login });
-        Exec("CREATE TEMP VIEW sysobjects AS SELECT rowid AS id, name COLLATE NOCASE AS name, CASE type WHEN 'table' THEN 'U' WHEN 'view' THEN 'V' ELSE 'TR' END AS xtype, " +
-             "CASE type WHEN 'table' THEN 'U' WHEN 'view' THEN 'V' ELSE 'TR' END AS type, 1 AS uid, '1900-01-01 00:00:00.000' AS crdate " +
+        Exec("CREATE TEMP VIEW sysobjects AS SELECT rowid AS id, name COLLATE NOCASE AS name, CASE type WHEN 'table' THEN 'U' ELSE 'V' END AS xtype " +
              "FROM main.sqlite_master WHERE type IN ('table','view') AND name NOT LIKE 'sqlite%' AND name NOT LIKE '\\_\\_%' ESCAPE '\\'", null);
-        Exec("CREATE TEMP VIEW syscolumns AS SELECT m.rowid AS id, p.name AS name, p.cid + 1 AS colid, p.cid + 1 AS colorder, xtype(p.type) AS xtype, " +
-             "xtype(p.type) AS xusertype, xlength(p.type) AS length, CASE p.\"notnull\" WHEN 0 THEN 1 ELSE 0 END AS isnullable " +
+        Exec("CREATE TEMP VIEW syscolumns AS SELECT m.rowid AS id, p.name AS name, p.cid + 1 AS colid, xtype(p.type) AS xtype " +
              "FROM main.sqlite_master m, pragma_table_info(m.name) p WHERE m.type IN ('table','view')", null);
-        Exec("CREATE TEMP TABLE systypes(name TEXT, xtype int, xusertype int, length int)", null);
-        foreach (var (name, x, len) in Functions.Types)
-            Exec("INSERT INTO temp.systypes VALUES(@n, @x, @x, @l)", new() { ["@n"] = name, ["@x"] = (long)x, ["@l"] = (long)len });
+        Exec("CREATE TEMP TABLE systypes(name TEXT, xtype int)", null);
+        foreach (var (name, x) in Functions.Types)
+            Exec("INSERT INTO temp.systypes VALUES(@n, @x)", new() { ["@n"] = name, ["@x"] = (long)x });
     }
 
     string Attach(string cat)
