@@ -127,20 +127,17 @@ class R
 
     public struct TI { public int T, Len, Scale; }
 
+    /// <summary>The types SqlClient sends for parameters and echoes in bulk loads: INTN, BITN, FLTN,
+    /// DATETIMN, GUID, NUMERICN (decimal), VARCHAR, NVARCHAR, VARBINARY.</summary>
     public TI TypeInfo()
     {
         var t = new TI { T = B() };
         switch (t.T)
         {
-            case 0x30: t.Len = 1; break; case 0x34: t.Len = 2; break; case 0x38: t.Len = 4; break; case 0x7F: t.Len = 8; break;
-            case 0x32: t.Len = 1; break; case 0x3E: t.Len = 8; break; case 0x3B: t.Len = 4; break; case 0x3D: t.Len = 8; break;
-            case 0x3A: t.Len = 4; break; case 0x3C: t.Len = 8; break; case 0x7A: t.Len = 4; break; case 0x1F: t.Len = 0; break;
-            case 0x26: case 0x68: case 0x6D: case 0x6E: case 0x6F: case 0x24: t.Len = B(); break;
-            case 0x6A: case 0x6C: t.Len = B(); B(); t.Scale = B(); break;
-            case 0x28: break;
-            case 0x29: case 0x2A: case 0x2B: t.Scale = B(); break;
-            case 0xA7: case 0xAF: case 0xE7: case 0xEF: t.Len = U16(); P += 5; break;
-            case 0xA5: case 0xAD: t.Len = U16(); break;
+            case 0x26: case 0x68: case 0x6D: case 0x6F: case 0x24: t.Len = B(); break;
+            case 0x6C: t.Len = B(); B(); t.Scale = B(); break;
+            case 0xA7: case 0xE7: t.Len = U16(); P += 5; break;
+            case 0xA5: t.Len = U16(); break;
             default: throw new Exception($"unsupported TDS type 0x{t.T:X2}");
         }
         return t;
@@ -157,45 +154,32 @@ class R
 
     public object Value(TI t)
     {
-        bool fixedLen = t.T is 0x30 or 0x34 or 0x38 or 0x7F or 0x32 or 0x3E or 0x3B or 0x3D or 0x3A or 0x3C or 0x7A or 0x1F;
-        if (t.T is 0xA7 or 0xAF or 0xE7 or 0xEF or 0xA5 or 0xAD)
+        if (t.T is 0xA7 or 0xE7 or 0xA5)
         {
             byte[] raw;
             if (t.Len == 0xFFFF) raw = Plp();
             else { int n = U16(); raw = n == 0xFFFF ? null : Take(n); }
             if (raw == null) return null;
-            if (t.T is 0xA5 or 0xAD) return raw;
-            return t.T is 0xE7 or 0xEF ? Encoding.Unicode.GetString(raw) : Encoding.Latin1.GetString(raw);
+            if (t.T == 0xA5) return raw;
+            return t.T == 0xE7 ? Encoding.Unicode.GetString(raw) : Encoding.Latin1.GetString(raw);
         }
-        int len = fixedLen ? t.Len : B();
+        int len = B();
         if (len == 0) return null;
         int p0 = P; P += len;
         switch (t.T)
         {
-            case 0x30: case 0x34: case 0x38: case 0x7F: case 0x26:
+            case 0x26:
                 return len == 1 ? D[p0] : len == 2 ? BitConverter.ToInt16(D, p0) : len == 4 ? BitConverter.ToInt32(D, p0) : BitConverter.ToInt64(D, p0);
-            case 0x32: case 0x68: return D[p0] != 0;
-            case 0x3E: case 0x3B: case 0x6D: return len == 4 ? BitConverter.ToSingle(D, p0) : BitConverter.ToDouble(D, p0);
-            case 0x3C: case 0x7A: case 0x6E:
-                long m = len == 4 ? BitConverter.ToInt32(D, p0) : ((long)BitConverter.ToInt32(D, p0) << 32) | BitConverter.ToUInt32(D, p0 + 4);
-                return m / 10000.0;
-            case 0x3D: case 0x3A: case 0x6F:
-                if (len == 4) return new DateTime(1900, 1, 1).AddDays(BitConverter.ToUInt16(D, p0)).AddMinutes(BitConverter.ToUInt16(D, p0 + 2));
-                return new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(D, p0)).AddMilliseconds(Math.Round(BitConverter.ToUInt32(D, p0 + 4) / 0.3));
+            case 0x68: return D[p0] != 0;
+            case 0x6D: return len == 4 ? BitConverter.ToSingle(D, p0) : BitConverter.ToDouble(D, p0);
+            case 0x6F: return new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(D, p0)).AddMilliseconds(Math.Round(BitConverter.ToUInt32(D, p0 + 4) / 0.3));
             case 0x24: return new Guid(D.AsSpan(p0, 16)).ToString();
-            case 0x6A: case 0x6C:
+            default:   // NUMERICN
                 var mag = new System.Numerics.BigInteger(D.AsSpan(p0 + 1, len - 1), isUnsigned: true);
                 double dv = (double)mag / Math.Pow(10, t.Scale);
                 return D[p0] == 1 ? dv : -dv;
-            case 0x28: return DateFrom3(p0);
-            case 0x2A:
-                long ticks = 0; for (int i = len - 4; i >= 0; i--) ticks = ticks << 8 | D[p0 + i];
-                return DateFrom3(p0 + len - 3).AddTicks(ticks * (long)Math.Pow(10, 7 - t.Scale));
         }
-        throw new Exception($"unsupported TDS type 0x{t.T:X2}");
     }
-
-    DateTime DateFrom3(int p) => new DateTime(1, 1, 1).AddDays(D[p] | D[p + 1] << 8 | D[p + 2] << 16);
 }
 
 /// <summary>One client connection: packets, login, requests, attention.</summary>
