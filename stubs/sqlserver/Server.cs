@@ -279,7 +279,7 @@ class Session
             return w.M.ToArray();
         });
         bool attention = false;
-        while (!task.Wait(50))
+        while (Task.WaitAny(new Task[] { task }, 50) < 0)   // unlike Wait, WaitAny does not throw when the request failed
         {
             if (!attention) { var k = new W(); k.Done(0xFD, 1, 0, 0); Send(k.M.ToArray(), false); }
             while (!attention && client.Available >= 8)
