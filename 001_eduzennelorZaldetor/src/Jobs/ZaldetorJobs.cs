@@ -21,7 +21,7 @@ namespace edu.zennelor.Zaldetor.Jobs
 			"@OUTPUTTYPE,@PARAMS,@SENDEMAIL,0,0,0,getdate(),getdate(),@TIMESTART)" +
 			"\r\nselect scope_identity()";
 
-		private const string StartJobStatement =
+		public const string StartJobStatement =
 			"update jobs set status = 1, timestart = getdate() where jobid = @JOBID";
 
 		private const string FinishJobStatement =

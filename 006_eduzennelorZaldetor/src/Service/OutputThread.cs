@@ -20,7 +20,6 @@ select * from jobs
 where status = 0 and outputtype <> 'QUERY' and outputtype <> 'HEARTBEAT'
 order by vtimesubmit asc
 ";
-        private const string START_JOB_QUERY = "update jobs set status = 1, timestart = getdate() where jobid = @JobID";
         private const string END_JOB_QUERY = "update jobs set status = 5, rows = @Rows, outputloc = @OutputLoc, timeend = getdate() where jobid = @JobID";
 
         private const int CYCLE_DELAY_SECONDS = 10;
@@ -69,7 +68,7 @@ order by vtimesubmit asc
         {
             try
             {
-                SqlFactory.nonselect_param(START_JOB_QUERY, new string[] { "@JobID" }, new SqlDbType[] { SqlDbType.BigInt },
+                SqlFactory.nonselect_param(ZaldetorJobs.StartJobStatement, new string[] { "@JOBID" }, new SqlDbType[] { SqlDbType.BigInt },
                     new int[] { 8 }, new object[] { job.JobID });
                 Server[] servers = cj.getVirtualHostAndMyDBServer(job.WebServicesID, job.Target, job.Estimate);
                 DRStatement statement = new DRStatement(job, servers[1], servers[0], true, job.HostIP);
