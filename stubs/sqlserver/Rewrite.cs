@@ -69,7 +69,7 @@ partial class Conn
                     "@@identity" => new Tok(T.Word, "last_insert_rowid()"),
                     "@@rowcount" => new Tok(T.Word, "changes()"),
                     "@@servername" => new Tok(T.Str, ServerName),
-                    _ => new Tok(T.Num, "0"),
+                    _ => throw new SqlError(137, $"Must declare the scalar variable \"{x.S}\"."),
                 };
                 continue;
             }
