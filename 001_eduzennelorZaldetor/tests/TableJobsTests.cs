@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Data;
 using System.IO;
 using NUnit.Framework;
 using edu.zennelor.Zaldetor.Jobs;
@@ -27,8 +28,9 @@ namespace edu.zennelor.Zaldetor.Tests
 			string t = "t" + DateTime.Now.Ticks;
 			long running = cj.SubmitJob(USER, "select * into " + t + "a from Galaxy", "SKY", "test pending", 500, 0);
 			long failed = cj.SubmitJob(USER, "select * into " + t + "b from Galaxy", "SKY", "test failed", 500, 0);
-			SqlFactory.insert("update jobs set status = 1, timestart = getdate() where jobid = " + running);
-			SqlFactory.insert("update jobs set status = 4, timestart = getdate(), timeend = getdate() where jobid = " + failed);
+			SqlFactory.nonselect_param("update jobs set status = 1, timestart = getdate() where jobid = @R" +
+				"\r\nupdate jobs set status = 4, timestart = getdate(), timeend = getdate() where jobid = @F", new string[] { "@R", "@F" },
+				new SqlDbType[] { SqlDbType.BigInt, SqlDbType.BigInt }, new int[] { 0, 0 }, new object[] { running, failed });
 			Assert.Contains(t + "a", tj.GetPendingTablesList(USER));
 			Assert.Contains(t + "b", tj.GetFailedTablesList(USER));
 			tj.PurgeTable(USER, t + "b");
