@@ -68,6 +68,7 @@ partial class Conn
                 {
                     "@@identity" => new Tok(T.Word, "last_insert_rowid()"),
                     "@@rowcount" => new Tok(T.Word, "changes()"),
+                    "@@trancount" => new Tok(T.Num, SQLitePCL.raw.sqlite3_get_autocommit(db.Handle) == 0 ? "1" : "0"),
                     "@@servername" => new Tok(T.Str, ServerName),
                     _ => throw new SqlError(137, $"Must declare the scalar variable \"{x.S}\"."),
                 };
