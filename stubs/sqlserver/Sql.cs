@@ -330,7 +330,7 @@ partial class Conn
         tableVars.Clear();
     }
 
-    /// <summary>RPC: sp_executesql (10), sp_prepexec (13), sp_execute (12), sp_unprepare (15), or a procedure by name.</summary>
+    /// <summary>RPC: sp_executesql (10), sp_prepexec (13), sp_execute (12) and sp_unprepare (15).</summary>
     public void Rpc(W w, R r)
     {
         int nameLen = r.U16(); int procId = 0; string procName = null;
@@ -358,12 +358,7 @@ partial class Conn
                 var p = prepared[Convert.ToInt32(ps[0].value)]; stmt = p.stmt; Bind(ps.Skip(1), p.decl);
             }
             else if (procId == 15) { }
-            else if (procName != null)
-            {
-                var args = ps.Select(p => (p.name, (object)p.value)).ToList();
-                Proc(procName.Split('.').Last().Trim('[', ']'), args, o);
-            }
-            else throw new SqlError(2812, $"Could not find stored procedure '{procId}'.");
+            else throw new SqlError(2812, $"Could not find stored procedure '{procName ?? procId.ToString()}'.");
             if (stmt != null) RunText(stmt, o);
             w.B(0x79); w.U32(0);
             if (handle > 0) { w.B(0xAC); w.U16(0); w.BVar(ps[0].name); w.B(1); w.U32(0); w.U16(1); w.B(0x26); w.B(4); w.B(4); w.U32(handle); }
