@@ -43,7 +43,7 @@ namespace edu.zennelor.Zaldetor.Jobs
 
 		private Server server(long wsid, string context)
 		{
-			if (context.Trim().ToUpper() == "MYDB") { return new ZaldetorUsers().MyDBServerObject(wsid); }
+			if (ZaldetorJobs.IsMyDB(context)) { return new ZaldetorUsers().MyDBServerObject(wsid); }
 			return new edu.zennelor.Zaldetor.Servers.ZaldetorServers().ClosestQueue(ID.SERVICE_ID, wsid, context, 0);
 		}
 

@@ -146,7 +146,7 @@ namespace edu.zennelor.Zaldetor.Jobs
 				new object[] { job.JobID, statement.Rows, statement.CreatedTable != null ? statement.CreatedTable : job.Created_Table });
 		}
 
-		private static bool IsMyDB(string target)
+		internal static bool IsMyDB(string target)
 		{
 			return target.Trim().ToUpper() == "MYDB";
 		}
