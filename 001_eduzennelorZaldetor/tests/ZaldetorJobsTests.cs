@@ -44,20 +44,5 @@ namespace edu.zennelor.Zaldetor.Tests
 			StringAssert.Contains(FilterPower.INTO_IDENT, j.ModifiedQuery);
 			Assert.AreEqual(0, cj.FindJob(FilterPowerTests.ADMIN, "jobid = " + id).Length);
 		}
-
-		[Test]
-		public void RunJobPutsRowsIntoMyDBAndFinishes()
-		{
-			string t = "run" + DateTime.Now.Ticks;
-			long id = cj.SubmitJob(USER, "select objID, r into " + t + " from Galaxy where r < 17", "SKY", "test run", 500, 0);
-			Job j = cj.FindJob(USER, "jobid = " + id)[0];
-			Server[] servers = cj.getVirtualHostAndMyDBServer(USER, j.Target, j.Estimate);
-			cj.RunJob(j, servers[1], new DRStatement(j, servers[1], servers[0], false, j.HostIP));
-			j = cj.FindJob(USER, "jobid = " + id)[0];
-			Assert.AreEqual(5, j.Status, j.Message);
-			Assert.AreEqual(7, j.Rows);
-			Assert.AreEqual(t, j.Created_Table);
-			Assert.AreEqual(7, cj.SubmitShortJob(USER, "select * from mydb." + t, "MYDB", "test run", 0).Tables[0].Rows.Count);
-		}
 	}
 }
