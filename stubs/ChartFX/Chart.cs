@@ -19,7 +19,7 @@ namespace SoftwareFX.ChartFX.Lite
 
     public class Chart : Base
     {
-        public const int MARKER = 5;
+        const int MARKER = 5;
         public static readonly Color[] SeriesColors = { Color.Blue, Color.Red, Color.Green, Color.Orange, Color.Purple, Color.Teal };
 
         public Point Location;
