@@ -303,7 +303,7 @@ namespace net.taltaza.data
             return sqlCreate;
         }
 
-        private static string EscapeName(string name)
+        internal static string EscapeName(string name)
         {
             // Doubling "]" keeps a name inside its [ ] delimiters. For example, a]b becomes
             // [a]]b].

@@ -38,7 +38,7 @@ namespace net.taltaza.data
 			{
 				conn.Open();
 				SqlCommand c = conn.CreateCommand();
-				c.CommandText = "select * from [" + tableName.Replace("]", "]]") + "] where 1=0";
+				c.CommandText = "select * from [" + CSVDataReader.EscapeName(tableName) + "] where 1=0";
 				using (SqlDataReader r = c.ExecuteReader())
 				{
 					if (r.FieldCount != ColumnNames.Length)
