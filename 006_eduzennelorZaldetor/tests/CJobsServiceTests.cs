@@ -94,9 +94,9 @@ namespace edu.zennelor.Zaldetor.Service
             Assert.AreEqual(1, WaitFor(longJob, 1, 3, 4, 5).Status);
             SqlFactory.nonselect_param("update jobs set status = 2 where jobid = @JOBID", new string[] { "@JOBID" },
                 new SqlDbType[] { SqlDbType.BigInt }, new int[] { 8 }, new object[] { longJob });
-            Job job = WaitFor(longJob, 3, 4, 5);
+            WaitFor(longJob, 3, 4, 5);
             Thread.Sleep(3000);
-            job = WaitFor(longJob, 3, 4, 5);
+            Job job = WaitFor(longJob, 3, 4, 5);
             Assert.AreEqual(3, job.Status, job.Message);
             Assert.AreEqual("Job cancelled.", job.Message);
         }
