@@ -134,28 +134,14 @@ static class Functions
 
     static object N(object v) => v is DBNull ? null : v;
 
-    public static void Register(SqliteConnection c, Conn conn)
+    public static void Register(SqliteConnection c)
     {
         c.CreateFunction("getdate", () => DtText(DateTime.Now));
-        c.CreateFunction("getutcdate", () => DtText(DateTime.UtcNow));
-        c.CreateFunction("db_name", () => conn.Catalog);
-        c.CreateFunction("user_name", () => conn.Login);
-        c.CreateFunction("suser_sname", () => conn.Login);
-        c.CreateFunction("newid", () => Guid.NewGuid().ToString().ToUpperInvariant());
         c.CreateFunction("datediff", (string u, object a, object b) => DateDiff(u, ParseDt(N(a)), ParseDt(N(b))));
         c.CreateFunction("datepart", (string u, object a) => ParseDt(N(a)) is DateTime d ? DatePart(u, d) : (long?)null);
-        c.CreateFunction("dateadd", (string u, object n, object a) => ParseDt(N(a)) is DateTime d && N(n) != null ? DtText(DateAdd(u, Convert.ToDouble(n), d)) : null);
         c.CreateFunction("tdtsub", (object a, object b) => ParseDt(N(a)) is DateTime x && ParseDt(N(b)) is DateTime y ? DtText(new DateTime(1900, 1, 1) + (x - y)) : null);
-        c.CreateFunction("tlen", (object a) => N(a) == null ? (long?)null : Convert.ToString(a, Inv).TrimEnd(' ').Length);
-        c.CreateFunction("charindex", (object[] a) =>
-        {
-            if (N(a[0]) == null || N(a[1]) == null) return (long?)null;
-            int start = a.Length > 2 && N(a[2]) != null ? Math.Max(0, Convert.ToInt32(a[2]) - 1) : 0;
-            string h = Convert.ToString(a[1], Inv);
-            return start > h.Length ? 0 : h.IndexOf(Convert.ToString(a[0], Inv), start, StringComparison.OrdinalIgnoreCase) + 1;
-        });
         c.CreateFunction("tplus", (object a, object b) => Plus(N(a), N(b)));
-        c.CreateFunction("tconvert", (object[] a) => ConvertTo((string)a[0], N(a[1]), a.Length > 2 && N(a[2]) != null ? Convert.ToInt32(a[2]) : 0));
+        c.CreateFunction("tconvert", (object[] a) => ConvertTo((string)a[0], N(a[1])));
         c.CreateFunction("xtype", (string d) => (long)(Types.FirstOrDefault(t => t.name == Base(d)).xtype));
     }
 
@@ -173,7 +159,7 @@ static class Functions
         return Convert.ToDouble(a) + Convert.ToDouble(b);
     }
 
-    static object ConvertTo(string type, object v, int style)
+    static object ConvertTo(string type, object v)
     {
         if (v == null) return null;
         switch (Base(type))
@@ -187,14 +173,6 @@ static class Functions
             case "varbinary": case "binary": return Coerce(Kind.Bin, v);
         }
         if (v is double f) return f.ToString(Math.Abs(f) >= 1e6 || (f != 0 && Math.Abs(f) < 1e-4) ? "0.#####e+000" : "0.#####", Inv);
-        if (v is string t && DateLike.IsMatch(t) && t.Length > 10 && ParseDt(t) is DateTime dt)
-            return style switch
-            {
-                101 => dt.ToString("MM/dd/yyyy", Inv), 103 => dt.ToString("dd/MM/yyyy", Inv), 108 => dt.ToString("HH:mm:ss", Inv),
-                112 => dt.ToString("yyyyMMdd", Inv), 120 => dt.ToString("yyyy-MM-dd HH:mm:ss", Inv), 121 => DtText(dt),
-                23 => dt.ToString("yyyy-MM-dd", Inv), 126 => dt.ToString("yyyy-MM-ddTHH:mm:ss.fff", Inv),
-                _ => dt.ToString("MMM dd yyyy", Inv).Replace(" 0", "  ") + " " + dt.ToString("h:mmtt", Inv).PadLeft(7),
-            };
         return Coerce(Kind.Str, v);
     }
 
@@ -227,13 +205,6 @@ static class Functions
         "y" => d.Year, "q" => (d.Month - 1) / 3 + 1, "M" => d.Month, "dy" => d.DayOfYear, "d" => d.Day,
         "w" => CultureInfo.InvariantCulture.Calendar.GetWeekOfYear(d, CalendarWeekRule.FirstDay, DayOfWeek.Sunday),
         "dw" => (int)d.DayOfWeek + 1, "h" => d.Hour, "mi" => d.Minute, "s" => d.Second, _ => d.Millisecond,
-    };
-
-    static DateTime DateAdd(string u, double n, DateTime d) => Unit(u) switch
-    {
-        "y" => d.AddYears((int)n), "q" => d.AddMonths(3 * (int)n), "M" => d.AddMonths((int)n), "w" => d.AddDays(7 * (int)n),
-        "h" => d.AddHours((int)n), "mi" => d.AddMinutes((int)n), "s" => d.AddSeconds((int)n), "ms" => d.AddMilliseconds((int)n),
-        _ => d.AddDays((int)n),
     };
 }
 

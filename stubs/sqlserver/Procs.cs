@@ -46,11 +46,6 @@ partial class Conn
         string src = ServerName;
         switch (name.ToLowerInvariant())
         {
-            case "sp_executesql":
-                var ps = a.Skip(2).ToList();
-                foreach (var p in ps) vars[p.name] = Functions.Sqlite(p.value);
-                RunText((string)a[0].value, o);
-                return;
             case "sp_helpindex":
             {
                 string tn = Convert.ToString(Arg(a, 0, "@objname"));

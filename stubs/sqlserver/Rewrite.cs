@@ -66,10 +66,8 @@ partial class Conn
                 string v = x.S.ToLowerInvariant();
                 xs[i] = v switch
                 {
-                    "@@identity" => new Tok(T.Word, "last_insert_rowid()"),
                     "@@rowcount" => new Tok(T.Word, "changes()"),
                     "@@trancount" => new Tok(T.Num, SQLitePCL.raw.sqlite3_get_autocommit(db.Handle) == 0 ? "1" : "0"),
-                    "@@servername" => new Tok(T.Str, ServerName),
                     _ => throw new SqlError(137, $"Must declare the scalar variable \"{x.S}\"."),
                 };
                 continue;
@@ -84,7 +82,7 @@ partial class Conn
                         if (g.Count > 0) g[0] = new Tok(T.Str, g[0].S.ToLowerInvariant());
                         if (g.Count > 1 && g[1].Kids != null) g.RemoveAt(1);
                         xs[i] = new Tok(T.Word, "tconvert"); break;
-                    case "datediff": case "datepart": case "dateadd": case "datename":
+                    case "datediff": case "datepart":
                         if (g.Count > 0 && g[0].K == T.Word) g[0] = new Tok(T.Str, g[0].S.ToLowerInvariant());
                         if (w == "datepart" && g.Count > 2)
                         {
@@ -107,9 +105,6 @@ partial class Conn
                             xs[i] = new Tok(T.Word, "tconvert");
                         }
                         break;
-                    case "isnull": xs[i] = new Tok(T.Word, "ifnull"); break;
-                    case "len": xs[i] = new Tok(T.Word, "tlen"); break;
-                    case "substring": xs[i] = new Tok(T.Word, "substr"); break;
                     case "scope_identity": xs[i] = new Tok(T.Word, "last_insert_rowid"); break;
                     case "varchar": case "nvarchar": case "varbinary": case "char": case "nchar": case "binary":
                         if (g.Count == 1 && g[0].Is("max")) g[0] = new Tok(T.Num, "-1"); break;
@@ -131,9 +126,8 @@ partial class Conn
             if (k < xs.Count && (xs[k].Is("distinct") || xs[k].Is("all"))) k++;
             if (k + 1 < xs.Count && xs[k].Is("top"))
             {
-                var n = xs[k + 1]; int drop = 2;
-                if (k + 2 < xs.Count && xs[k + 2].Is("percent")) drop = 3;
-                xs.RemoveRange(k, drop); e -= drop;
+                var n = xs[k + 1];
+                xs.RemoveRange(k, 2); e -= 2;
                 xs.Insert(e, new Tok(T.Word, "limit")); xs.Insert(e + 1, n);
             }
             int l = k;

@@ -267,7 +267,7 @@ class Session
 
     /// <summary>Runs a request on a worker while this thread sends a non-final DONE(MORE) packet
     /// every ~50 ms and watches for an ATTENTION packet: Mono's Cancel() can send only while its
-    /// reader is between packets (TDS.md), so frequent packets make it prompt (~0.1-0.3 s).</summary>
+    /// reader is between packets, so frequent packets make it prompt (~0.1-0.3 s).</summary>
     void Request(int type, byte[] data)
     {
         var task = Task.Run(() =>
@@ -303,15 +303,13 @@ class Session
         var w = new W(); var id = BitConverter.GetBytes(1L);
         try
         {
-            conn.Tran(req == 5 ? "BEGIN" : req == 7 ? "COMMIT" : req == 8 ? "ROLLBACK" : null);
-            if (req is 5 or 7 or 8)
-            {
-                w.B(0xE3); w.U16(11); w.B(req == 5 ? 8 : req == 7 ? 9 : 10);
-                if (req == 5) { w.B(8); w.Bytes(id); w.B(0); } else { w.B(0); w.B(8); w.Bytes(id); }
-            }
+            if (req is not (5 or 7 or 8)) throw new SqlError(50000, $"Transaction manager request {req} is not supported.");
+            conn.Tran(req == 5 ? "BEGIN" : req == 7 ? "COMMIT" : "ROLLBACK");
+            w.B(0xE3); w.U16(11); w.B(req == 5 ? 8 : req == 7 ? 9 : 10);
+            if (req == 5) { w.B(8); w.Bytes(id); w.B(0); } else { w.B(0); w.B(8); w.Bytes(id); }
             w.Done(0xFD, 0, 0, 0);
         }
-        catch (Exception e) { w = new W(); w.Msg(0xAA, 3902, 16, e.Message); w.Done(0xFD, 2, 0, 0); }
+        catch (Exception e) { w = new W(); w.Msg(0xAA, (e as SqlError)?.Number ?? 3902, 16, e.Message); w.Done(0xFD, 2, 0, 0); }
         Send(w.M.ToArray());
     }
 

@@ -2,7 +2,6 @@
 // T-SQL this project writes is rewritten to SQLite (names, types, functions, TOP, `alias = expr`,
 // string `+`, SELECT INTO, table variables, #temp tables, system procedures) and run on the
 // catalog's SQLite file; results carry SQL Server column types taken from the declared types.
-using System.Globalization;
 using System.Text;
 using Microsoft.Data.Sqlite;
 using SQLitePCL;
@@ -92,8 +91,8 @@ static class Lexer
     }
 
     static readonly HashSet<string> Starters = new(StringComparer.OrdinalIgnoreCase)
-    { "select", "insert", "update", "delete", "create", "drop", "alter", "exec", "execute", "set", "declare", "truncate",
-      "use", "print", "begin", "commit", "rollback", "with", "if", "return", "go" };
+    { "select", "insert", "update", "delete", "create", "drop", "alter", "exec", "execute", "set", "declare",
+      "use", "begin", "commit", "rollback", "with", "if", "return", "go" };
 
     /// <summary>Splits a batch into statements (T-SQL needs no semicolons).</summary>
     public static List<List<Tok>> Split(List<Tok> t)
@@ -116,7 +115,6 @@ static class Lexer
                     || (x.Is("select") && first == "create" && Has("view"))
                     || ((x.Is("exec") || x.Is("execute")) && first == "insert" && !Has("select"))
                     || (x.Is("set") && first == "update" && !Has("set"))
-                    || (x.Is("with") && first != "with" && (t.Count > i + 1 && t[i + 1].S == "("))
                     || (first == "begin" && cur.Count == 1 && (x.Is("transaction")))
                     || (x.Is("set") && first == "set" && cur.Count == 1);
                 if (!cont) { res.Add(cur); cur = new(); top.Clear(); }
@@ -279,7 +277,7 @@ partial class Conn
         db.Open();
         raw.sqlite3_busy_timeout(db.Handle, 30000);   // several sessions write to one catalog
         Catalog = cat;
-        Functions.Register(db, this);
+        Functions.Register(db);
         Exec("PRAGMA journal_mode=WAL", null);
         Exec("INSERT OR IGNORE INTO main.__users VALUES(@l)", new() { ["@l"] = Login });
         Exec("CREATE TEMP VIEW sysobjects AS SELECT rowid AS id, name COLLATE NOCASE AS name, CASE type WHEN 'table' THEN 'U' ELSE 'V' END AS xtype " +
@@ -391,17 +389,14 @@ partial class Conn
             case "insert":
                 if (s.Count > 1 && s[1].Is("bulk")) { InsertBulk(s); return; }
                 break;
-            case "print": o.Info(Convert.ToString(Scalar(s.Skip(1).ToList()), CultureInfo.InvariantCulture)); return;
             case "begin": case "commit": case "rollback":
-                if (s.Count > 1 && s[1].Is("try") || s.Count > 1 && s[1].Is("catch") || s.Count == 1 && first == "begin") return;
+                if (s.Count == 1 && first == "begin") return;
                 Run(first == "begin" ? "BEGIN" : first.ToUpperInvariant(), o); return;
-            case "truncate": Run("DELETE FROM " + Rewrite(s.Skip(2).ToList()), o); return;
             case "create":
                 if (s[1].Is("database")) { CreateDatabase(s[2].S); return; }
                 if (s[1].Is("table")) { CreateTable(s.Skip(2).ToList(), false); return; }
                 s = s.Where(x => !x.Is("clustered") && !x.Is("nonclustered")).ToList(); break;
             case "drop":
-                if (s[1].Is("database")) { DropDatabase(s[2].S); return; }
                 if (s[1].Is("table") && !s[2].Is("if")) DropCheck(s.Skip(2).ToList()); break;
             case "select":
                 int into = IndexAtTop(s, "into");
@@ -523,18 +518,6 @@ partial class Conn
         }
     }
 
-    void DropDatabase(string name)
-    {
-        lock (Engine.Lock)
-        {
-            if (!Engine.Exists(name)) throw new SqlError(3701, $"Cannot drop the database '{name}', because it does not exist or you do not have permission.");
-            if (name.Equals(Catalog, StringComparison.OrdinalIgnoreCase)) throw new SqlError(3702, $"Cannot drop database \"{name}\" because it is currently in use.");
-            if (attached.Remove(name)) Exec("DETACH DATABASE \"" + name + "\"", null);
-            SqliteConnection.ClearAllPools();
-            foreach (var f in new[] { "", "-wal", "-shm" }) File.Delete(Engine.FileOf(name) + f);
-        }
-    }
-
     /// <summary>CREATE TABLE name (...): T-SQL types kept as declared types (MAX → -1), text
     /// columns COLLATE NOCASE (SQL Server's default collation ignores case), IDENTITY columns
     /// filled from the rowid by a trigger, CLUSTERED and ON [PRIMARY] dropped.</summary>
@@ -563,9 +546,6 @@ partial class Conn
                 if (d.Count > 1 && Functions.IsText(d[1].S) && !d.Any(x => x.Is("collate")))
                     d.Insert(d.Count > 2 && d[2].Kids != null ? 3 : 2, new Tok(T.Word, "COLLATE NOCASE"));
                 if (d.Count > 1 && d[1].K == T.QId) d[1] = new Tok(T.Word, d[1].S);
-                int df = d.FindIndex(x => x.Is("default"));   // SQLite wants DEFAULT (f())
-                if (df > 0 && df + 2 < d.Count && d[df + 1].K == T.Word && d[df + 2].Kids != null)
-                { d[df + 1] = new Tok(T.Op, "()", new List<Tok> { d[df + 1], d[df + 2] }); d.RemoveAt(df + 2); }
             }
             Level(d);
             defs.Add(Lexer.Render(d));
@@ -584,7 +564,6 @@ partial class Conn
     void ExecStmt(List<Tok> s, int at, Out o)
     {
         if (s.Count > at + 1 && s[at].K == T.Var && s[at + 1].S == "=") at += 2;
-        if (at < s.Count && s[at].S == "(") { RunText(Convert.ToString(Scalar(s.Skip(at).ToList())), o); return; }   // exec ('sql')
         var nameParts = new List<string>();
         while (at < s.Count && (s[at].IsName || s[at].S == "."))
         {
@@ -674,5 +653,5 @@ partial class Conn
 
     void Exec(string sql, Dictionary<string, object> ps) => Query(sql, false, ps ?? new());
 
-    public void Tran(string sql) { if (sql != null) Exec(sql, null); }
+    public void Tran(string sql) => Exec(sql, null);
 }
