@@ -53,7 +53,7 @@ namespace net.taltaza {
 
 
         public static XmlNodeList GetFromTables(XmlDocument doc) {
-            return GetFromClause(doc).SelectNodes("//*[@*=\"archiveTableType\"]");
+            return GetFromClause(doc).SelectNodes(".//*[@*=\"archiveTableType\"]");
         }
         public static XmlNode GetFromClause(XmlDocument doc) {
             return doc.SelectSingleNode("Select/From");
@@ -448,9 +448,10 @@ namespace net.taltaza {
         public static XmlDocument RemoveAllElementsWithAttribute(XmlDocument doc, string attribute) {
             XmlNodeList regs = doc.SelectNodes("//*[@*=\"" + attribute + "\"]");
             // Each matching element is swapped for the "1=1" identity condition rather than
-            // removed, so the parent keeps a valid operand.
-            foreach (XmlNode reg in regs)
-                NullNode(doc, reg);
+            // removed, so the parent keeps a valid operand. Count reads the whole list first, since
+            // a replacement stops a list that is still being read.
+            for (int i = 0; i < regs.Count; i++)
+                NullNode(doc, regs[i]);
             return doc;
         }
         public static string GetPathFromNode(XmlNode baseNode) {

@@ -55,9 +55,8 @@ namespace net.taltaza {
         }
 
         public static string AddStringCondition(string qry, string condition) {
-            // Case-sensitive: a lowercase "where" is missed and a second WHERE is appended, and
-            // any "WHERE" inside a literal or subquery counts too.
-            return qry + (qry.IndexOf("WHERE") > -1 ? " AND " + condition : " WHERE " + condition);
+            // Any "where", in any case, counts, even inside a literal or subquery.
+            return qry + (qry.ToUpper().IndexOf("WHERE") > -1 ? " AND " + condition : " WHERE " + condition);
         }
     }
 }

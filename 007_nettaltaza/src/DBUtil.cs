@@ -123,8 +123,8 @@ namespace net.taltaza {
 
 
 		//
-		//will always return a point, if no 3d data can be found the object is place in the 
-		//middle of the celestial sphere.
+		//will always return a point, if no 3d data can be found the object is placed in the 
+		//middle of the celestial sphere (a row without ra or dec gets 0, 0, 0).
 		//
 		public static void MakeXYZ(DataWrapper dw) {
 			string raName = "ra", decName = "dec";
@@ -143,6 +143,10 @@ namespace net.taltaza {
 				int zCol = dw.AddCol(czName, typeof(double));
 
 				for(int row = 0; row < dw.RowCount;row++) {
+					if(dw[row, raCol] == null || dw[row, raCol] is DBNull || dw[row, decCol] == null || dw[row, decCol] is DBNull) {
+						dw[row, xCol] = dw[row, yCol] = dw[row, zCol] = 0.0;
+						continue;
+					}
 					double dra = Double.Parse(dw[row, raCol].ToString());
 					double ddec = Double.Parse(dw[row, decCol].ToString());
 					dw[row, xCol] = Math.Cos(ddec*dtr)*Math.Cos(dra*dtr);

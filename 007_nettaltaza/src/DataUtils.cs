@@ -54,12 +54,15 @@ namespace net.taltaza {
 			for(int ind = 0; ind < dw.RowCount; ind++) {
 				dh = Double.Parse(dw[ind, (int) colMapping["rah"]].ToString());
 				dm = Double.Parse(dw[ind, (int) colMapping["ram"]].ToString());
-				try { ds = Double.Parse(dw[ind, (int) colMapping["ras"]].ToString()); } catch {}
+				try { ds = Double.Parse(dw[ind, (int) colMapping["ras"]].ToString()); } catch { ds = 0; }
 				dw[ind, raCol] = hms2Degrees(dh, dm, ds);
 				
-				dd = Double.Parse(dw[ind, (int) colMapping["decd"]].ToString());
+				//Double.Parse reads "-0" as 0, so the sign of the degrees is taken from the text
+				string sd = dw[ind, (int) colMapping["decd"]].ToString();
+				dd = Double.Parse(sd);
+				if(sd.Trim().StartsWith("-")) dd = -Math.Abs(dd);
 				dmin = Double.Parse(dw[ind, (int) colMapping["decm"]].ToString());
-				try { dsec = Double.Parse(dw[ind, (int) colMapping["decs"]].ToString()); } catch {}
+				try { dsec = Double.Parse(dw[ind, (int) colMapping["decs"]].ToString()); } catch { dsec = 0; }
 				dw[ind, decCol] = dms2Degrees(dd, dmin, dsec);
 			}			
 		}
@@ -87,20 +90,20 @@ namespace net.taltaza {
 				string cLow = dw.ColName(i).ToLower().Trim();
 				if(cLow.IndexOf("ra") > -1 || cLow.IndexOf("right") != -1)
 					if(cLow.IndexOf("h") > -1)
-						colMapping.Add("rah", i);
+						colMapping["rah"] = i;
 				if(cLow.IndexOf("ra") > -1 || cLow.IndexOf("right") != -1)
 					if(cLow.IndexOf("m") > -1)
-						colMapping.Add("ram", i);
+						colMapping["ram"] = i;
 				if(cLow.IndexOf("ra") > -1 || cLow.IndexOf("right") != -1)
 					if(cLow.IndexOf("s") > -1)
-						colMapping.Add("ras", i);
+						colMapping["ras"] = i;
 				int pos;
 				if((pos = cLow.IndexOf("dec")) > -1 && cLow.IndexOf("d", pos+1) > -1)
-					colMapping.Add("decd", i);
+					colMapping["decd"] = i;
 				if(cLow.IndexOf("dec") > -1 && cLow.IndexOf("m") > -1)
-					colMapping.Add("decm", i);
+					colMapping["decm"] = i;
 				if(cLow.IndexOf("dec") != -1 && cLow.IndexOf("s") > -1)
-					colMapping.Add("decs", i);
+					colMapping["decs"] = i;
 			}
 
 			if(colMapping.Keys.Count < 4)
@@ -125,11 +128,11 @@ namespace net.taltaza {
 			
 			Match m;
 			for(int i = 0; i < dw.ColCount; i++) {
-				if((m = raReg.Match(dw.ColName(i))).Success) {
+				if((m = raReg.Match(dw.ColName(i))).Success && m.Result("$1").Length > 0) {
 					raSep = m.Result("$1")[0];
 					raCol = i;
 				}
-				else if((m = decReg.Match(dw.ColName(i))).Success) {
+				else if((m = decReg.Match(dw.ColName(i))).Success && m.Result("$1").Length > 0) {
 					decSep = m.Result("$1")[0];
 					decCol = i;
 				}
@@ -142,7 +145,8 @@ namespace net.taltaza {
 			int raMCol = dw.AddCol("ram", typeof(Double));
 			int raSCol = dw.AddCol("ras", typeof(Double));
 			
-			int decDCol = dw.AddCol("decd", typeof(Double));
+			//the degrees stay text: a Double column keeps no sign for "-00"
+			int decDCol = dw.AddCol("decd", typeof(String));
 			int decMCol = dw.AddCol("decm", typeof(Double));
 			int decSCol = dw.AddCol("decs", typeof(Double));
 			
@@ -157,7 +161,7 @@ namespace net.taltaza {
 				} catch {}
 				
 				decParts = dw[r, decCol].ToString().Trim().Replace("+", "").Split(new char[]{decSep});
-				dw[r, decDCol] = Double.Parse(decParts[0]);
+				dw[r, decDCol] = decParts[0];
 				dw[r, decMCol] = decParts[1];
 				try {
 					dw[r, decSCol] = decParts[2];					
@@ -175,7 +179,7 @@ namespace net.taltaza {
 
 		public static double dms2Degrees(double d, double m, double s) {
 			double deg = Math.Abs(d)+m/60+s/3600;
-			return (d>=0?deg:-1*deg);
+			return (d>0 || 1/d>0?deg:-1*deg); //1/d is -Infinity for -0
 		}
 
 		public static string dataSet2CSVString(DataSet dataSet) {
@@ -195,6 +199,7 @@ namespace net.taltaza {
 							 if (isFirst) isFirst = false; else xw.Write(",");
 							 string s = row[col].ToString();
 							 if (s.Length == 0) s = "null";
+							 if (s.IndexOfAny(new char[] {',', '"', '\r', '\n'}) > -1) s = "\"" + s.Replace("\"", "\"\"") + "\"";
 							 xw.Write(s);
 						 }
 					xw.WriteLine();

@@ -28,7 +28,6 @@ namespace net.taltaza
 	 */
 	public class RunIDLog : Attribute {
 		public RunIDLog() {
-			throw new Exception("nifty");
 		}
 	}
 

@@ -34,7 +34,7 @@ namespace net.taltaza {
 			string s="";
 			
 			while(ib+a < e.Length) {
-				if(e[a+ib] == '<' && e[ib+a+1] == 'b' && 
+				if(e[a+ib] == '<' && ib+a+2 < e.Length && e[ib+a+1] == 'b' && 
 					e[ib+a+2] == 'r')  {
 					ib = ib+a+4;
 					a = 0;
@@ -106,7 +106,7 @@ namespace net.taltaza {
 		public static string AutoFormatQuery(string q, int columns) {
 			try {
 				int i = q.IndexOf("FROM");
-				q = q.Insert(i, "\n");
+				if(i > -1) q = q.Insert(i, "\n");
 				i = (i > -1)?i:q.Length;
 				int s = 0;
 				
@@ -116,6 +116,7 @@ namespace net.taltaza {
 					if(s == -1) break;
 					q = q.Insert(s+1, "\n\t");
 					s = s+4;
+					i = i+2;
 				}
 				//skip from by seeking 5!
 				i+=5;

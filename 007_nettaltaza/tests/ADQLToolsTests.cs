@@ -92,6 +92,7 @@ namespace net.taltaza {
             BuilderTools.AddSelectCol(doc, alias, "flux");
             Assert.AreEqual("SELECT a.ra, c.flux FROM OPTSKY:PhotoObj a, IRSKY:psc B, RADIOSKY:catalog c",
                 ADQLTools.Xml2ADQL(doc).ToString());
+            Assert.AreEqual("Select t.col From Tab t where 1=1 AND t.col > 0", BuilderTools.AddStringCondition(CONST.IDENT_QRY, "t.col > 0"));
         }
 
         [Test]

@@ -58,6 +58,11 @@ namespace net.taltaza {
             Assert.AreEqual(1.0, (double)dw[0, Col(dw, "cy")], 1e-12);
             Assert.AreEqual(0.0, (double)dw[0, Col(dw, "cx")], 1e-12);
             Assert.AreEqual(1.0, (double)dw[1, Col(dw, "cz")], 1e-12);
+
+            DataSetWrapper gap = Table(new string[] { "ra", "dec" }, typeof(double), new object[] { null, 10.0 }, new object[] { 90.0, 0.0 });
+            DBUtil.MakeXYZ(gap);
+            Assert.AreEqual(0.0, (double)gap[0, Col(gap, "cz")]);
+            Assert.AreEqual(1.0, (double)gap[1, Col(gap, "cy")], 1e-12);
         }
 
         [Test]
@@ -75,9 +80,29 @@ namespace net.taltaza {
             Assert.AreEqual(187.65, (double)single[0, Col(single, "ra")], 1e-9);
             Assert.AreEqual(45.51, (double)single[0, Col(single, "dec")], 1e-9);
 
+            // spelled-out unit names, seconds on one row only, degrees of "-00"
+            DataSetWrapper rows = Table(new string[] { "ra hours", "ra minutes", "ra seconds", "dec_d", "dec_m", "dec_s" }, typeof(string),
+                new object[] { "12", "30", "36", "10", "0", "36" }, new object[] { "12", "30", "", "-00", "30", "" });
+            DataUtils.hmsMulti2Degrees(rows);
+            Assert.AreEqual(187.5, (double)rows[1, Col(rows, "ra")], 1e-9);
+            Assert.AreEqual(-0.5, (double)rows[1, Col(rows, "dec")], 1e-9);
+            DataSetWrapper south = Table(new string[] { "h:m:s", "d:m:s" }, typeof(string), new object[] { "12:30:36", "-00:30:36" });
+            DataUtils.hmsSingle2Degrees(south);
+            Assert.AreEqual(-0.51, (double)south[0, Col(south, "dec")], 1e-9);
+
             DataSetWrapper none = Table(new string[] { "x", "y" }, typeof(string), new object[] { "1", "2" });
             StringAssert.StartsWith("Format not accepted", Assert.Throws<Exception>(delegate { DataUtils.hmsMulti2Degrees(none); }).Message);
             StringAssert.StartsWith("Could not find dec column", Assert.Throws<Exception>(delegate { DataUtils.hmsSingle2Degrees(none); }).Message);
+        }
+
+        [Test]
+        public void TextOutputsKeepEveryCell() {
+            DataSet ds = new DataSet();
+            ds.Tables.Add().Columns.Add("name");
+            ds.Tables[0].Columns.Add("note");
+            ds.Tables[0].Rows.Add(new object[] { "a,b", "say \"hi\"\nbye" });
+            Assert.AreEqual("name,note\n\"a,b\",\"say \"\"hi\"\"\nbye\"\n\n", DataUtils.dataSet2CSVString(ds).Replace("\r", ""));
+            Assert.AreEqual(" 1 <", WebUtils.text2html("1 <"));
         }
 
         [Test]

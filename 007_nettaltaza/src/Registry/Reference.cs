@@ -21,7 +21,7 @@ namespace net.taltaza.Registry {
             // This is the default endpoint for every call made through this instance. Assign Url
             // before calling to reach another host. The SOAP actions and namespaces in the method
             // attributes do not change with it.
-            this.Url = "http://voservices.net/registry/registryadmin.asmx";
+            this.Url = "https://voservices.net/registry/registryadmin.asmx";
         }
         
         /// <summary>
