@@ -255,7 +255,8 @@ namespace net.taltaza.data
 				ch.DataType = null;
 				headers.Add(ch);
 			}
-			else
+			// a cell beyond the header (a trailing separator, a separator in quotes) has no column
+			else if (cc < headers.Count)
 			{
 				// The first value seen in a column sets its type; later values that fail to parse
 				// as that type reset it to the type of the failing value.

@@ -52,6 +52,10 @@ namespace net.taltaza.data
 			sr = new StreamReader(Text("a b c,d\n"));
 			CSVWrapper.Stream2Schema(sr, ref sep);
 			Assert.AreEqual(' ', sep);
+
+			w = CSVWrapper.Stream2Schema(new StreamReader(Text("a,b\n1,2,\n3,4\n")), ref sep);
+			Assert.AreEqual(2, w.ColCount);
+			Assert.AreEqual(typeof(int), w.MSColType(1));
 		}
 	}
 }
