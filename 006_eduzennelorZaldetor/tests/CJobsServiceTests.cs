@@ -1,6 +1,7 @@
 using System;
 using System.Configuration;
 using System.Data;
+using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using NUnit.Framework;
@@ -16,6 +17,11 @@ namespace edu.zennelor.Zaldetor.Service
     [TestFixture]
     public class CJobsServiceTests
     {
+        class Keyboard : TextReader
+        {
+            public override string ReadLine() { Thread.Sleep(Timeout.Infinite); return null; }
+        }
+
         const long ADMIN = 1759332931, USER = 693718806;
         string tag = "t" + DateTime.Now.Ticks;
         ZaldetorJobs cj = new ZaldetorJobs();
@@ -27,7 +33,7 @@ namespace edu.zennelor.Zaldetor.Service
         [TestFixtureSetUp]
         public void StartThreads()
         {
-            Console.SetIn(TextReader.Null); // RunJobsThread reads a line after each pass
+            Console.SetIn(new Keyboard()); // a console where nobody presses Enter
             intoJob = cj.SubmitJob(ADMIN, "select objID, ra, dec into mydb." + tag + " from PhotoObj where type = 3", "SKY", "into", 500, 0);
             missingJob = cj.SubmitJob(ADMIN, "select * from nosuchtable", "MYDB", "missing", 500, 0);
             longJob = cj.SubmitJob(USER, "select count(*) as n into mydb." + tag + " from PhotoObj a, PhotoObj b, PhotoObj c, PhotoObj d, PhotoObj e, PhotoObj f, PhotoObj g, PhotoObj h", "SKY", "long", 500, 0);
@@ -119,6 +125,37 @@ namespace edu.zennelor.Zaldetor.Service
             string[] lines = File.ReadAllText(Path.Combine(folder, file)).Trim().Split('\n');
             Assert.AreEqual("# id,ra,dec,mag,name", lines[0]);
             Assert.AreEqual(11, lines.Length);
+        }
+
+        [Test]
+        public void OutputCopyUnderMonoServiceLeavesRunningJobsAndStops()
+        {
+            WaitFor(csvJob, 4, 5);
+            WaitFor(fitsJob, 4, 5);
+            long running = Convert.ToInt64(SqlFactory.select_param(
+                "insert into jobs (webservicesid, target, status, hostip, outputtype, taskname, timesubmit, vtimesubmit, timestart) " +
+                "values (@WSID, 'NOWHERE', 1, 'nowhere', 'QUERY', 'running', getdate(), getdate(), getdate()) select scope_identity()",
+                new string[] { "@WSID" }, new SqlDbType[] { SqlDbType.BigInt }, new int[] { 8 }, new object[] { ADMIN }).Tables[0].Rows[0][0]);
+            // a second copy of the service, installed for output jobs only
+            string dir = Path.Combine(Path.GetTempPath(), tag);
+            Directory.CreateDirectory(dir);
+            foreach (string f in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
+                File.Copy(f, Path.Combine(dir, Path.GetFileName(f)), true);
+            string config = Path.Combine(dir, "CJobsService.exe.config");
+            File.WriteAllText(config, File.ReadAllText(config).Replace("\"ServiceMode\" value=\"2\"", "\"ServiceMode\" value=\"1\""));
+            Process service = Process.Start(new ProcessStartInfo("mono", "/usr/lib/mono/4.5/mono-service.exe -l:" + dir + "/lock -d:" + dir + " CJobsService.exe") { UseShellExecute = false });
+            try
+            {
+                Thread.Sleep(5000);
+                Assert.AreEqual(1, WaitFor(running, 1).Status);
+                Process.Start("kill", "-TERM " + service.Id).WaitForExit();
+                Assert.IsTrue(service.WaitForExit(15000), "the service did not stop");
+            }
+            finally
+            {
+                if (!service.HasExited) service.Kill();
+                Directory.Delete(dir, true);
+            }
         }
 
         [Test]

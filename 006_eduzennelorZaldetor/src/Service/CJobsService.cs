@@ -26,15 +26,15 @@ namespace edu.zennelor.Zaldetor.Service
         public static int MODE;
 
         /// <summary>
-        /// These field initializers run whatever the mode. Constructing RunJobsThread opens its
-        /// connection and resets running jobs to failed, even in OUTPUT mode.
+        /// OnStart makes the threads of its mode only: constructing RunJobsThread opens its
+        /// connection and resets running jobs to failed, which an OUTPUT copy must not do.
         /// </summary>
-        CJobsDBThread rjt = new RunJobsThread();
-        CJobsDBThread cjt = new CancelJobsThread();
+        CJobsDBThread rjt;
+        CJobsDBThread cjt;
 
-        CJobsDBThread ot = new OutputThread();
-        CJobsDBThread mt = new JobCleanThread();
-        CJobsDBThread oct = new OutputCleanupThread();
+        CJobsDBThread ot;
+        CJobsDBThread mt;
+        CJobsDBThread oct;
 
         public CJobsService()
         {
@@ -86,6 +86,9 @@ namespace edu.zennelor.Zaldetor.Service
 
             if ((MODE == JOBS) || (MODE == BOTH))
             {
+                rjt = new RunJobsThread();
+                cjt = new CancelJobsThread();
+                mt = new JobCleanThread();
                 rjt.StartThread();
                 Log("Jobs service started", System.Diagnostics.EventLogEntryType.Information);
                 cjt.StartThread();
@@ -96,6 +99,8 @@ namespace edu.zennelor.Zaldetor.Service
 
             if ((MODE == OUTPUT) || (MODE == BOTH))
             {
+                ot = new OutputThread();
+                oct = new OutputCleanupThread();
                 ot.StartThread();
                 Log("Output service started", System.Diagnostics.EventLogEntryType.Information);
                 oct.StartThread();
@@ -105,7 +110,10 @@ namespace edu.zennelor.Zaldetor.Service
 
         protected override void OnStop()
         {
-            rjt.HaltThread();
+            // every thread OnStart made for its mode
+            foreach (CJobsDBThread t in new CJobsDBThread[] { rjt, cjt, mt, ot, oct })
+                if (t != null)
+                    t.HaltThread();
         }
 
         /// <summary> 

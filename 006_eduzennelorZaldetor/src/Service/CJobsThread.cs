@@ -282,10 +282,14 @@ where status = 2
                 JobThread = new Thread( new ThreadStart( RunQuery ) );
                 // RunningJobs is keyed by JobID. A job already present is not started a second
                 // time, even if a later cycle returns it again. The thread object is created but
-                // never started in that case.
-                if (RunningJobs.ContainsKey( job.JobID ))
-                    return;
-                RunningJobs.Add(job.JobID, this);
+                // never started in that case. Job and cancel threads change the table too, so
+                // every use of it holds its lock.
+                lock (RunningJobs)
+                {
+                    if (RunningJobs.ContainsKey( job.JobID ))
+                        return;
+                    RunningJobs.Add(job.JobID, this);
+                }
                 JobThread.Start();
             }
 
@@ -339,8 +343,9 @@ where status = 2
                 {
                     // Removing the entry lets the same job id be started again later.
                     // KillRunningJob may already have removed it, so presence is checked first.
-                    if (job != null && RunningJobs.ContainsKey(job.JobID))
-                        RunningJobs.Remove(job.JobID);
+                    lock (RunningJobs)
+                        if (job != null && RunningJobs.ContainsKey(job.JobID))
+                            RunningJobs.Remove(job.JobID);
                 }
             }
         }
@@ -355,10 +360,14 @@ where status = 2
                 // A job running in this process is taken out of the table first, then its
                 // statement is cancelled. A job not running here only gets its cancel recorded,
                 // and an unknown id is ignored.
-                if (RunningJobs.ContainsKey(jobid))
+                RunningJobThread j;
+                lock (RunningJobs)
                 {
-                    RunningJobThread j = (RunningJobThread)RunningJobs[jobid];
+                    j = (RunningJobThread)RunningJobs[jobid];
                     RunningJobs.Remove(jobid);
+                }
+                if (j != null)
+                {
                     j.KillJob();
                 }
                 else
@@ -389,7 +398,6 @@ where status = 2
                     {
                         DataSet ds = BatchAdminQuery(rjqCom);
                         Console.WriteLine("PASS");
-                        Console.ReadLine();
                         DataTable qu4 = ds.Tables[1];
                         Job[] ja = edu.zennelor.Zaldetor.Util.DataConverter.dataTable2Job(ds.Tables[0]);
                         if (ds.Tables[0].Rows.Count != 0)
