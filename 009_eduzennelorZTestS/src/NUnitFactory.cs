@@ -12,11 +12,10 @@ namespace edu.zennelor.ZTestS {
 			ArrayList tfs = new ArrayList();
 
 			foreach (Type typ in t) {
-				object[] tt = typ.GetCustomAttributes(typeof(NUnit.Core.TestFixture),false);
+				object[] tt = typ.GetCustomAttributes(typeof(TestFixtureAttribute),false);
 
-				// GetCustomAttributes returns an empty array, never null, so this check admits
-				// every type; the no-tests check below drops the rest.
-				if (tt!=null) { //it's a test fixture!
+				// Only types marked as fixtures are made into groups (and instantiated).
+				if (tt.Length > 0) { //it's a test fixture!
 					ZGroup zGroup = new ZGroup(typ.Name);
 					//set decsription
 					object[] tdesc = typ.GetCustomAttributes(typeof(System.ComponentModel.DescriptionAttribute),false);

@@ -3,6 +3,12 @@ using NUnit.Framework;
 
 namespace edu.zennelor.ZTestS.Tests
 {
+	// not a fixture: listing the fixtures must not make one
+	public abstract class NotAFixture
+	{
+		public NotAFixture() { }
+	}
+
 	[TestFixture]
 	public class NUnitFactoryTests
 	{
