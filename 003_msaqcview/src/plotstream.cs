@@ -33,6 +33,8 @@ namespace ms.aq.cview
 			return;
 		
 		s = (System.IO.Stream)Session["ISTREAM"];
+		// the image is sent again on a reload
+		s.Position = 0;
 
 		byte[] buff = new byte[1024];
 		int p = 0;

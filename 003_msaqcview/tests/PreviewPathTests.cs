@@ -1,4 +1,5 @@
 using System.Data;
+using System.Text.RegularExpressions;
 using NUnit.Framework;
 using ms.aq.cview.draw;
 using ms.aq.cview.query;
@@ -39,6 +40,36 @@ namespace ms.aq.cview.tests
 			Assert.AreEqual(10, c.DrawPoints(binned, out legend));
 			Assert.AreEqual("YDIM_dec_1", legend[0].Name);
 			Assert.AreEqual(10, legend[0].SCount);
+
+			// the series' selection cleared, its prefix kept
+			ss.RemoveSelection("p1s1", "__EVERYTHING__");
+			Assert.AreEqual("Cannot plot, no series added", Assert.Throws<System.Exception>(delegate {
+				tqm.BuildDataQuery(ref ss, 215, 115, c.XMin, c.XMax, c.XDif, c.YMin, c.YMax, c.YDif, 1); }).Message);
+		}
+
+		[Test]
+		public void PlotSummaryAndHierarchyHtmlAreWellFormed()
+		{
+			SelectionSets ss = new SelectionSets();
+			ss.PlotType = "p1";
+			ss.AddSelection("p1r", "[ra]");
+			ss.AddSelection("p1s1", "[r<g]");
+			table_cube_interface tci = new table_cube_interface(1759332931);
+			tci.TableName = "stars";
+			bool canPlot;
+			StringAssert.Contains("<td>r&lt;g</td>", PInfoFactory.SS2HTML(tci, ss, null, -1, -1, -1, out canPlot));
+
+			VDimension mag = tci.GetDimensions()[3];
+			string html = html_factory.GetHierarchyHTML(tci, "p1c1", new VHierarchy(mag.Name, mag, "stars", VHType.DEEP));
+			Assert.AreEqual(Regex.Matches(html, "<div").Count, Regex.Matches(html, "</div>").Count);
+		}
+
+		[Test]
+		public void GreyWebColorKeepsItsBrightness()
+		{
+			WebColor grey = new WebColor(128, 128, 128);
+			grey.setV(0.5f);
+			Assert.AreEqual("7f7f7f", grey.ToString());
 		}
 	}
 }

@@ -31,6 +31,19 @@ namespace ms.aq.cview.tests
 		}
 
 		[Test]
+		public void QueryInfoManagerMapsTheAxesToTheTable()
+		{
+			SelectionSets ss = new SelectionSets();
+			ss.PlotType = "p1";
+			ss.AddSelection("p1r", "[ra]");
+			ss.AddSelection("p1s1", "[dec]");
+			System.Collections.Hashtable hierarchies = new System.Collections.Hashtable(), dimensions = new System.Collections.Hashtable();
+			QueryInfoManager qim = new QueryInfoManager(ref hierarchies, ref dimensions, ref ss, "stars", null);
+			Assert.AreEqual(1, qim.GetDistinctTables().Count);
+			Assert.AreEqual("stars", ((FromTable)qim.GetDistinctTables()[0]).Table);
+		}
+
+		[Test]
 		public void PrefixDecoderReadsPlotTypeSeriesAndPanes()
 		{
 			PrefixDecoder s = new PrefixDecoder("p1s12");

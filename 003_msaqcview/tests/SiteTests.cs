@@ -78,7 +78,9 @@ namespace ms.aq.cview.tests
 			Assert.AreEqual("1 ", Preview("targ=p1s1&rval=__EVERYTHING__&val=%5Bdec%5D"));
 			StringAssert.Contains("Plot Summary", Get("cview/preview.aspx?ptype=p1&agg=Count&doplot=true&rez=1"));
 
-			Bitmap png = new Bitmap(new MemoryStream(Send("cview/plotstream.aspx", null)));
+			byte[] image = Send("cview/plotstream.aspx", null);
+			Assert.AreEqual(image, Send("cview/plotstream.aspx", null)); // a reload
+			Bitmap png = new Bitmap(new MemoryStream(image));
 			int points = 0;
 			for (int x = 0; x < png.Width; x++)
 				for (int y = 0; y < png.Height; y++)

@@ -145,7 +145,11 @@ namespace ms.aq.cview.draw
                 }                
             }
 
-            // If every series prefix was skipped, YMin and YMax are still null here.
+            // Every series prefix may have been skipped.
+            if (YMax == null)
+            {
+                throw new Exception("Cannot plot, no series added");
+            }
             YDif = DBNumber.Dif(YMax, YMin);
             if (YDif.CompareTo(0) == 0)
             {
@@ -251,7 +255,9 @@ namespace ms.aq.cview.draw
                 // an untouched transform.
                 g.TranslateTransform(rr.X + rr.Width, rr.Y);
                 g.RotateTransform(30);
-                g.DrawString(mm, new Font("Arial", 8), new SolidBrush(FGRND), new Rectangle(-rr.Width, 0, rr.Width, rr.Height), sf);
+                using (Font font = new Font("Arial", 8))
+                using (SolidBrush sb = new SolidBrush(FGRND))
+                    g.DrawString(mm, font, sb, new Rectangle(-rr.Width, 0, rr.Width, rr.Height), sf);
                 g.RotateTransform(-30);
                 g.TranslateTransform(-(rr.X + rr.Width), -rr.Y);
             }
@@ -285,7 +291,9 @@ namespace ms.aq.cview.draw
                 mm = tv.dx.Mult(i).Add(tv.x0).ToString();
                 g.TranslateTransform(rr.X, rr.Y);
                 g.RotateTransform(30);
-                g.DrawString(mm, new Font("Arial", 8), p.Brush, 0, 0, sf);                
+                using (Font font = new Font("Arial", 8))
+                using (Brush pb = p.Brush)
+                    g.DrawString(mm, font, pb, 0, 0, sf);
                 g.RotateTransform(-30);
                 g.TranslateTransform(-rr.X, -rr.Y);
             }
@@ -534,7 +542,7 @@ namespace ms.aq.cview.draw
         }
         /// <summary>
         /// Column 0 must hold X and the "HITS" column the hit count; a row whose X is not an int
-        /// leaves that series unchanged.
+        /// gets an undefined X, so its points are skipped.
         /// </summary>
         private void LoadRowPoints(PlotPoint[] rst, DataRow dr, DataSet ds)
         {
@@ -544,7 +552,7 @@ namespace ms.aq.cview.draw
                 {
                     rst[i].X = (int)dr[0];
                 }
-                catch (InvalidCastException) { continue; }
+                catch (InvalidCastException) { rst[i].X = Settings.AXI_UNDEF; continue; }
                 object o = dr[rst[i].ColumnLabel];
                 if (o is DBNull)
                 {

@@ -18,9 +18,8 @@ namespace ms.aq.cview.draw {
 		{
 			if(s==0)
 			{
-				// With no saturation the colour is grey, but this early return leaves r, g and b
-				// in 0 to 1 instead of scaling them by 255.
-				r= g = b = v;
+				// With no saturation the colour is grey.
+				r= g = b = v * 255;
 				return;
 			}
 			h/= 60;					// sector 0 to 5
@@ -80,13 +79,12 @@ namespace ms.aq.cview.draw {
 			v = max;				
 			// saturation
 			float delta = max - min;
-			if( max != 0 )
+			if( delta != 0 )
 				s = delta / max;		
 			else {
-				// r = g = b = 0, s = 0, h is undefined
+				// r = g = b (a grey, or black), s = 0, h is undefined
 				s = 0;
-				// Black gets hue -1 as a marker; a grey that is not black keeps delta 0 and
-				// divides zero by zero here, so its hue is NaN.
+				// A grey gets hue -1 as a marker.
 				h = -1;
 				return;
 			}

@@ -68,7 +68,7 @@ namespace ms.aq.cview.query {
 
 		private static void DumpRequiredSingleSelection(System.Text.StringBuilder sb, string id, SelectionSets ss) {
 			if (ss.GetCollection(id).Count > 0) {
-				sb.Append(util.common.debracket(ss.GetCollection(id)[0]));
+				sb.Append(System.Web.HttpUtility.HtmlEncode(util.common.debracket(ss.GetCollection(id)[0])));
 			} else {
 				sb.Append("<font style=\"color:Red\">Selection Required</font>");
 			}
@@ -78,7 +78,7 @@ namespace ms.aq.cview.query {
 			if (tokens.Count != 3) {
 				throw new Exception("uh oh, dunno how to handle this");
 			}
-			return util.common.debracket(tokens[1]) + " = " + util.common.debracket(tokens[2]);
+			return System.Web.HttpUtility.HtmlEncode(util.common.debracket(tokens[1]) + " = " + util.common.debracket(tokens[2]));
 		}
 
 
@@ -161,7 +161,7 @@ namespace ms.aq.cview.query {
 				sNum = util.PrefixDecoder.SeriesNumFromPrefix(s);
 				StringCollection val = ss.GetCollection(s);
 				if (val.Count > 0) {
-					sb.Append("<td>" + util.common.debracket(val[0]) + "</td>");
+					sb.Append("<td>" + System.Web.HttpUtility.HtmlEncode(util.common.debracket(val[0])) + "</td>");
 					serSel = true;
 				}
 			}
@@ -174,7 +174,7 @@ namespace ms.aq.cview.query {
 				if (d.Type != util.VDType.MEASURE) {					
 					sb.Append("<tr>");
 					sb.Append("<th>");
-					sb.Append(d.Name);
+					sb.Append(System.Web.HttpUtility.HtmlEncode(d.Name));
 					sb.Append("</th>");
 					sb.Append("<td>&nbsp;</td>");
 					foreach (string s in series) {

@@ -23,6 +23,8 @@ namespace ms.aq.cview.query
             StringCollection sc = sSets.GetCollection("p1r");
             if (sc.Count > 1)
                 throw new Exception("should only be 1, is " + sc.Count);
+            if (sc.Count == 0)
+                return selectionClause;
             FromTable ft=(FromTable)ftmap[sc[0]];
             string hcol=tci.Hierachy2Column(sc[0],out col,ahs);
             selectionClause.Add(ft.Alias + "." + hcol + " as " +

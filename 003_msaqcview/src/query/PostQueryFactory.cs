@@ -21,7 +21,7 @@ namespace ms.aq.cview.query {
 			}
 			// Deletes the final comma; it sits just before the line break that AppendLine adds,
 			// whose length depends on the platform newline.
-			sb.Remove(sb.Length-3,1);
+			sb.Remove(sb.Length-System.Environment.NewLine.Length-1,1);
 			return sb.ToString();
 		}
 		public static string BuildDataQuery(ClotTable ct, float xmin, float xmax, float ymin, float ymax) {

@@ -32,11 +32,11 @@ namespace ms.aq.cview.query
             hmap=TokenCollectionManager.CreateHierarchyMap(ref sSets);
             this.ahs=allhierarchies;
             this.allD=_allDimensions;
+            this.table=table;
 
             this.measureList=GetReferencedMeasures(hmap);
             this.ftmap=CreateHierarchy2TableMap(hmap);
             this.distinctTables=GetDistinctTables(ftmap);
-            this.table=table;
 
             switch(ss.PlotType)
             {
@@ -190,7 +190,7 @@ namespace ms.aq.cview.query
         public StringCollection CreateConditions(SelectionSets sSets, Hashtable ahs,
             Hashtable hmap, Hashtable ftmap, ArrayList constraints)
         {
-            StringCollection conditions = new StringCollection();
+            conditions = new StringCollection();
             foreach(object o in hmap.Keys)
             {
                 ArrayList tokens = (ArrayList) hmap[o];

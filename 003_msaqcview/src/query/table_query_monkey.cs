@@ -91,6 +91,10 @@ namespace ms.aq.cview.query {
 					result.AppendLine("UNION");
 				}
 			}
+			// every series prefix may have had its selection cleared
+			if (result.Length == 0) {
+				throw new Exception("Cannot plot, no series added");
+			}
 			result.Remove(result.Length - 7, 6);
 			return result.ToString();
 		}

@@ -36,7 +36,7 @@ namespace ms.aq.cview.util
         {
             try
             {
-                double.Parse(s);
+                double.Parse(s, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
                 return s;
             }catch{
             }

@@ -197,6 +197,7 @@ namespace ms.aq.cview.util
             sb.AppendLine("<legend>From</legend>");
             DumpDependentLevels(prefix + "F", ci, sb, h);
             sb.AppendLine("</fieldset>");
+            sb.AppendLine("</div>");
             sb.AppendLine("<div id=\"" + HttpUtility.HtmlAttributeEncode(prefix + "T" + h.UID) + "\">");
             sb.AppendLine("<fieldset style=\"margin:5 5 5 5;\">");
             sb.AppendLine("<legend>To</legend>");
