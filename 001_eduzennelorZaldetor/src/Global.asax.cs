@@ -11,11 +11,11 @@ namespace edu.zennelor.Zaldetor
 	public class Global : System.Web.HttpApplication
 	{
 		public static int SessionCount;
-		public static ArrayList users;
+		// one list for every application instance the runtime makes
+		public static ArrayList users = ArrayList.Synchronized(new ArrayList());
 		public Global()
 		{
 			InitializeComponent();
-			users = new ArrayList();
 		}	
 		
 		protected void Application_Start(Object sender, EventArgs e)
@@ -25,7 +25,7 @@ namespace edu.zennelor.Zaldetor
  
 		protected void Session_Start(Object sender, EventArgs e)
 		{
-			SessionCount++;
+			System.Threading.Interlocked.Increment(ref SessionCount);
 			Session.Timeout = 60;
 			Session["DEBUG"] = "false";
 		}
@@ -52,7 +52,7 @@ namespace edu.zennelor.Zaldetor
 
 		protected void Session_End(Object sender, EventArgs e)
 		{
-			SessionCount--;
+			System.Threading.Interlocked.Decrement(ref SessionCount);
 			
 			users.Remove(Session["userid"]);
 		}

@@ -24,6 +24,8 @@ namespace edu.zennelor.Zaldetor.Tests
 			Assert.AreEqual("select * from localhost.MyDB_693718806.dbo.stars", Rewrite(USER, "MYDB", "select * from mydb.stars -- mine"));
 			Assert.AreEqual("select * from [localhost].[SkyData].dbo.Galaxy", Rewrite(USER, "MYDB", "select * from SKY.Galaxy"));
 			Assert.AreEqual("select * from [localhost].[MyDB_1759332931].[dbo].[stars]", Rewrite(USER, "MYDB", "select * from samplegroup.sampleadmin.stars"));
+			// a line that only starts with "go" is no batch separator
+			Assert.AreEqual("select id,\ngoodness from localhost.MyDB_693718806.dbo.stars", Rewrite(USER, "MYDB", "select id,\ngoodness from mydb.stars"));
 		}
 
 		[Test]

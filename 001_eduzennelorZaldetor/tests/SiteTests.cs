@@ -136,6 +136,13 @@ namespace edu.zennelor.Zaldetor.Tests
 			b.Query("select * from mydb.nosuchtable");
 			Assert.AreEqual("/QuickQuery.aspx", b.Url);
 			StringAssert.Contains("nosuchtable", Regex.Match(b.Body, "<p id=\"lmessage\">(.*?)</p>", RegexOptions.Singleline).Groups[1].Value);
+
+			// statements without a result set: no table, a table without columns
+			string t = "t" + DateTime.Now.Ticks;
+			b.Query("select * into mydb." + t + " from mydb.stars");
+			StringAssert.Contains("0 row(s)", b.Body);
+			b.Query("create table mydb." + t + "b (a int)");
+			StringAssert.Contains("0 row(s)", b.Body);
 		}
 
 		[Test]
@@ -146,7 +153,7 @@ namespace edu.zennelor.Zaldetor.Tests
 			b.Query("select count(*) from mydb.nosuchtable2");
 			b.Submit("ViewJobs.aspx", "statusDdl", "Failed", "targetDdl", "ANY", "sinceDdl", "All",
 				"nameBox", "", "filterButton", "Filter");
-			StringAssert.Contains("nosuchtable2", b.Body);
+			StringAssert.Contains("select count(*) from mydb.nosu<", b.Body); // the query, cut to 30 characters
 			StringAssert.Contains(">Failed</font>", b.Body);
 			StringAssert.DoesNotContain(">Finished</font>", b.Body);
 
@@ -155,6 +162,18 @@ namespace edu.zennelor.Zaldetor.Tests
 			StringAssert.Contains("href=\"ViewJobs.aspx?position=1&amp;setSize=1\"", b.Body);
 			string second = JobIds(b.Get("ViewJobs.aspx?position=1&setSize=1"))[0];
 			Assert.AreNotEqual(first, second);
+
+			// a job submitted ten days ago is listed since All, not since This Week
+			string name = "old" + DateTime.Now.Ticks;
+			Util.SqlFactory.nonselect_param("insert into jobs (webservicesid, target, status, hostip, outputtype, taskname, timesubmit, vtimesubmit, visibility) " +
+				"values (@WSID, 'MYDB', 4, 'mydbq', 'QUERY', @NAME, @T, @T, 0)", new string[] { "@WSID", "@NAME", "@T" },
+				new System.Data.SqlDbType[] { System.Data.SqlDbType.BigInt, System.Data.SqlDbType.VarChar, System.Data.SqlDbType.DateTime },
+				new int[] { 8, 50, 8 }, new object[] { FilterPowerTests.USER, name, DateTime.Now.AddDays(-10) });
+			b.Submit("ViewJobs.aspx", "statusDdl", "ANY", "targetDdl", "ANY", "sinceDdl", "All", "nameBox", name, "filterButton", "Filter");
+			Assert.AreEqual(1, JobIds(b.Body).Count);
+			string week = HttpUtility.HtmlDecode(Regex.Match(b.Body, "<option value=\"([^\"]*)\">This Week</option>").Groups[1].Value);
+			b.Submit("ViewJobs.aspx", "statusDdl", "ANY", "targetDdl", "ANY", "sinceDdl", week, "nameBox", name, "filterButton", "Filter");
+			Assert.AreEqual(0, JobIds(b.Body).Count);
 		}
 
 		/// <summary>

@@ -34,6 +34,22 @@ namespace edu.zennelor.Zaldetor.Tests
 		}
 
 		[Test]
+		public void AccountStatementsRunOnTheUsersTable()
+		{
+			string[] names = { Users.JobUsers.PRIVILEGES, Users.JobUsers.WEB_SERVICES_ID };
+			System.Data.SqlDbType[] types = { System.Data.SqlDbType.VarChar, System.Data.SqlDbType.BigInt };
+			Assert.AreEqual(1, SqlFactory.select_param(Users.JobUsers.HasPrivilegeStatement, names, types, new int[] { 200, 8 }, new object[] { "admin", ADMIN }).Tables[0].Rows.Count);
+			Assert.AreEqual(0, SqlFactory.select_param(Users.JobUsers.HasPrivilegeStatement, names, types, new int[] { 200, 8 }, new object[] { "admin", USER }).Tables[0].Rows.Count);
+
+			Users.JobUsers replica = new Users.JobUsers();
+			long wsid = 100000 + DateTime.Now.Ticks % 100000000;
+			replica.SetValue(Users.JobUsers.WEB_SERVICES_ID, wsid);
+			replica.SetValue(Users.JobUsers.USERID, "replica" + wsid);
+			SqlFactory.select(replica, replica.ReplicateAccountStatement);
+			Assert.AreEqual(1, SqlFactory.select("select userid from users where userid = 'replica" + wsid + "'").Tables[0].Rows.Count);
+		}
+
+		[Test]
 		public void GroupCreatedOnceWithOwnerAsMember()
 		{
 			string name = "testgroup" + DateTime.Now.Ticks;

@@ -239,14 +239,15 @@ and g.gid = -1
 		/// <param name="localFilePath"> full path file is local to the WS machine</param>
         public void ImportTable(long wsid, string tableName, string localFilePath)
 		{
-			StreamReader read = new StreamReader(localFilePath);
-			// An existing MyDB table of that name is appended to, else the CSV's columns make a new one.
-			bool exists = Array.IndexOf(new MyDBJobs().Tables(wsid), tableName) > -1;
-			using (CSVDataReader csv = new CSVDataReader(read))
+			using (StreamReader read = new StreamReader(localFilePath))
 			{
-				csv.UploadTo(new ZaldetorUsers().MyDBServerObject(wsid).CString, tableName, exists);
+				// An existing MyDB table of that name is appended to, else the CSV's columns make a new one.
+				bool exists = Array.IndexOf(new MyDBJobs().Tables(wsid), tableName) > -1;
+				using (CSVDataReader csv = new CSVDataReader(read))
+				{
+					csv.UploadTo(new ZaldetorUsers().MyDBServerObject(wsid).CString, tableName, exists);
+				}
 			}
-			read.Close();
 		}
 		#endregion
 

@@ -36,6 +36,8 @@ namespace edu.zennelor.Zaldetor.Output
 
 
 			DataSet ds = (DataSet)Session[RST];
+			// a statement without results (select ... into) leaves no table to show
+			if (ds.Tables.Count == 0) ds.Tables.Add();
 			// Counts only the first table; no tables gives 0.
 			int total =ds.Tables.Count>0?ds.Tables[0].Rows.Count:0;
 
@@ -74,18 +76,19 @@ namespace edu.zennelor.Zaldetor.Output
 				// Works on a copy so the row cap set for display does not touch the full data set
 				// kept in session for saving.
 				smalldata = WrapperFactory.GetDataWrapper(ds.Copy());
-				// Integer division keeps the shown cells near CELL_CAP; 8 columns gives 1250 rows.
-				smalldata.RowCap = CELL_CAP/smalldata.ColCount;
+				// Integer division keeps the shown cells near CELL_CAP; 8 columns gives 1250 rows. A
+				// table without columns (create table) has no rows to cap.
+				smalldata.RowCap = CELL_CAP/Math.Max(1, smalldata.ColCount);
                 Session[SRST] = smalldata;
                 data = smalldata;
 			}
 			switch(stype.ToUpper())
 			{
 				case "DATASET":
-					DataSetWrapper.Wrapper2DataSet(data);
+					DataSet shown = DataSetWrapper.Wrapper2DataSet(data);
 					XmlSerializer serializer = new XmlSerializer(typeof (DataSet));
 					StringWriter w = new StringWriter();
-					serializer.Serialize(w, ds);
+					serializer.Serialize(w, shown);
 					string xml = w.ToString();
 					// StringWriter always declares utf-16 in the XML prolog; it is relabelled
 					// utf-8 for the written document.

@@ -37,7 +37,7 @@ namespace edu.zennelor.Zaldetor.Users
 
         public const string HasPrivilegeStatement =
             "\r\nselect webservicesid from users where" +
-            "\r\nprivileges like '%@Privileges%' and webservicesid = @WebServicesID";
+            "\r\nprivileges like '%' + @Privileges + '%' and webservicesid = @WebServicesID";
 
         public const string MyDBHostStatement =
             "\r\nselect mydbhost from users where webservicesid = @WebServicesID";
@@ -91,18 +91,24 @@ namespace edu.zennelor.Zaldetor.Users
             "\r\nselect mydbname from users " +
             "\r\nwhere mydbname is not null and webservicesid = @WebServicesID";
 
+        /// <summary>
+        /// A database name cannot be a parameter, so the statement is built from the parameters as
+        /// quoted names and literals and then run.
+        /// </summary>
         public const string CreateMyDBStatement =
-            "\r\ncreate database @dbname" +
-            "\r\non (NAME = @dbname, " +
-            "\r\nFILENAME ='@DBfilename'," +
-            "\r\nSIZE = @size, " +
-            "\r\nFILEGROWTH = 5)";
+            "\r\ndeclare @sql nvarchar(1000)" +
+            "\r\nset @sql = 'create database ' + quotename(@dbname) +" +
+            "\r\n' on (NAME = ' + quotename(@dbname) + ', ' +" +
+            "\r\n'FILENAME = ''' + replace(@DBfilename, '''', '''''') + ''', ' +" +
+            "\r\n'SIZE = ' + cast(@size as varchar(12)) + ', ' +" +
+            "\r\n'FILEGROWTH = 5)'" +
+            "\r\nexec (@sql)";
 
 
         // table parameters and keys
         public const string SIZE = "@size";
         /// <summary>
-        /// Held as a parameter but left out of CreateAccountStatement, which has no column for it.
+        /// Held as a parameter but left out of the account inserts: users has no column for it.
         /// </summary>
         public const string MAX_SIZE = "@max_size";
         public const string DB_NAME = "@dbname";
@@ -179,17 +185,23 @@ namespace edu.zennelor.Zaldetor.Users
                 foreach (Object key in this.Keys)
                 {
                     keyname = key.ToString();
-                    keyname = keyname.Replace("@", "");
-                    sqlString.Append(keyname);
-                    sqlString.Append(",");
+                    if (keyname.CompareTo(MAX_SIZE) != 0)
+                    {
+                        keyname = keyname.Replace("@", "");
+                        sqlString.Append(keyname);
+                        sqlString.Append(",");
+                    }
                 }
                 sqlString.Append("lastmodified ");
 
                 sqlString.Append(") VALUES (");
                 foreach (Object key in this.Keys)
                 {
-                    sqlString.Append(key);
-                    sqlString.Append(",");
+                    if (key.ToString().CompareTo(MAX_SIZE) != 0)
+                    {
+                        sqlString.Append(key);
+                        sqlString.Append(",");
+                    }
                 }
                 sqlString.Append("getdate()");
                 sqlString.Append(")");
@@ -207,8 +219,7 @@ namespace edu.zennelor.Zaldetor.Users
             Add(SIZE, new JobInfo(SqlDbType.Int, 4, size));
             Add(MAX_SIZE, new JobInfo(SqlDbType.Int, 4, max_size));
             Add(DB_NAME, new JobInfo(SqlDbType.VarChar, 100, dbName));
-            // Declared as Int though it carries a file name string.
-            Add(DB_FILENAME, new JobInfo(SqlDbType.Int, 100, dbFileName));
+            Add(DB_FILENAME, new JobInfo(SqlDbType.VarChar, 100, dbFileName));
         }
 
 

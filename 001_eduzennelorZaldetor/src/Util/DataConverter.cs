@@ -19,10 +19,8 @@ namespace edu.zennelor.Zaldetor.Util
 		/// </summary>
 		public static Filter[] dataSet2Filter(DataSet dataSet)
 		{
-			// The array is sized from the table named "Table" only, yet every table in the set is
-			// walked, so a set whose other tables hold rows overruns this array; a set with no
-			// "Table" throws here.
-			Filter[] filters = new Filter[dataSet.Tables["Table"].Rows.Count];
+			// Every table in the set is walked, so the array holds the rows of them all.
+			Filter[] filters = new Filter[rowCount(dataSet)];
 			int count = 0;
 			foreach(DataTable table in dataSet.Tables)
 			{
@@ -67,13 +65,21 @@ namespace edu.zennelor.Zaldetor.Util
 			return filters;
 		}
 
+		private static int rowCount(DataSet dataSet)
+		{
+			int n = 0;
+			foreach (DataTable table in dataSet.Tables)
+				n += table.Rows.Count;
+			return n;
+		}
+
 		/// <summary>
 		/// Same row-to-object scheme as dataSet2Filter, filling Server records.
 		/// </summary>
 		public static Server[] dataSet2Server(DataSet dataSet)
 		{
-			// Sized from the "Table" table alone, as in dataSet2Filter.
-			Server[] servers = new Server[dataSet.Tables["Table"].Rows.Count];
+			// Sized from every table, as in dataSet2Filter.
+			Server[] servers = new Server[rowCount(dataSet)];
 			int count = 0;
 			foreach(DataTable table in dataSet.Tables)
 			{
@@ -138,8 +144,8 @@ namespace edu.zennelor.Zaldetor.Util
         /// </summary>
         public static User[] dataSet2User(DataSet dataSet)
         {
-            // Sized from the "Table" table alone, as in dataSet2Filter.
-            User[] users = new User[dataSet.Tables["Table"].Rows.Count];
+            // Sized from every table, as in dataSet2Filter.
+            User[] users = new User[rowCount(dataSet)];
             int count = 0;
             foreach (DataTable table in dataSet.Tables)
             {
@@ -214,8 +220,8 @@ namespace edu.zennelor.Zaldetor.Util
         // For ZaldetorJobs
         public static CJUser[] dataSet2CJUser(DataSet dataSet)
         {
-            // Sized from the "Table" table alone, as in dataSet2Filter.
-            CJUser[] users = new CJUser[dataSet.Tables["Table"].Rows.Count];
+            // Sized from every table, as in dataSet2Filter.
+            CJUser[] users = new CJUser[rowCount(dataSet)];
             int count = 0;
             foreach (DataTable table in dataSet.Tables)
             {
@@ -272,6 +278,8 @@ namespace edu.zennelor.Zaldetor.Util
 			try 
 			{
 				dataSet2CSVwriter(dataSet,writer);
+				// a failure to write the tail of the file is raised here, not swallowed below
+				writer.Flush();
 			}
 			finally 
 			{
@@ -360,63 +368,65 @@ namespace edu.zennelor.Zaldetor.Util
 
 		/// <summary>
 		/// Streams a reader to CSV. The header is written only once the first row is read, so an
-		/// empty result yields an empty file. Neither the reader nor the file is closed if an
-		/// exception is thrown.
+		/// empty result yields an empty file. The reader and the file are closed in any case.
 		/// </summary>
 		public static void reader2CSVFile(System.Data.SqlClient.SqlDataReader reader, String file)
 		{
 			StreamWriter writer = File.CreateText(file);
 			bool firstRow = true;
+			try {
 			
-			//Write out header row containing the names of the columns in the
-			// first row of the table. note default names are "columnN"
-			while ( reader.Read() ) {
-				if (firstRow) {
-					for (int i = 0; i < reader.FieldCount; i++){
-						string name = reader.GetName(i).ToString();
-						// An empty column name, as for unnamed expressions, is written as null so
-						// the header keeps one entry per field.
-						if (name.Length == 0) {
-							name = "null";
-						}
+				//Write out header row containing the names of the columns in the
+				// first row of the table. note default names are "columnN"
+				while ( reader.Read() ) {
+					if (firstRow) {
+						for (int i = 0; i < reader.FieldCount; i++){
+							string name = reader.GetName(i).ToString();
+							// An empty column name, as for unnamed expressions, is written as null so
+							// the header keeps one entry per field.
+							if (name.Length == 0) {
+								name = "null";
+							}
 
-						writer.Write(name);
-						if ( i < reader.FieldCount-1) {
+							writer.Write(name);
+							if ( i < reader.FieldCount-1) {
+								writer.Write(",");
+							}
+						}
+						firstRow = false;
+					}
+				
+					writer.Write("\n");
+					for (int i = 0; i < reader.FieldCount; i++){
+						String str = null;
+						//Special case for writing out binary data in HEX notation
+						if (reader.GetDataTypeName(i).ToLower() == "binary")
+						{
+							str = HexEncoding.ToString((byte[])reader.GetValue(i));
+						}
+						else
+						{
+							str = reader.GetValue(i).ToString();
+						}
+						//Kind of tricky... We're not using "\N" any more
+						//  because of the csv comment "\-Specials"
+						if(str.Length == 0)
+						{
+							str = "null";
+						}
+						
+						writer.Write(str);
+
+						if (i < reader.FieldCount-1)
+						{
 							writer.Write(",");
 						}
 					}
-					firstRow = false;
 				}
-				
-				writer.Write("\n");
-				for (int i = 0; i < reader.FieldCount; i++){
-					String str = null;
-					//Special case for writing out binary data in HEX notation
-					if (reader.GetDataTypeName(i).ToLower() == "binary")
-					{
-						str = HexEncoding.ToString((byte[])reader.GetValue(i));
-					}
-					else
-					{
-						str = reader.GetValue(i).ToString();
-					}
-					//Kind of tricky... We're not using "\N" any more
-					//  because of the csv comment "\-Specials"
-					if(str.Length == 0)
-					{
-						str = "null";
-					}
-						
-					writer.Write(str);
-
-					if (i < reader.FieldCount-1)
-					{
-						writer.Write(",");
-					}
-				}
+			} finally {
+				reader.Close();
+				writer.Close();
 			}
-			reader.Close();
-			writer.Close();
 		}
 
 		/// <summary>
@@ -695,8 +705,8 @@ namespace edu.zennelor.Zaldetor.Util
 
 		public static Table[] dataSet2Table(DataSet dataSet)
 		{
-			// Sized from the "Table" table alone, as in dataSet2Filter.
-			Table[] tables = new Table[dataSet.Tables["Table"].Rows.Count];
+			// Sized from every table, as in dataSet2Filter.
+			Table[] tables = new Table[rowCount(dataSet)];
 			int count = 0;
 			foreach(DataTable table in dataSet.Tables)
 			{

@@ -50,7 +50,7 @@ namespace edu.zennelor.Zaldetor.Util {
             new System.Text.RegularExpressions.Regex(@"\[(?<1>[^\]]+)\]", RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.ExplicitCapture | RegexOptions.Compiled);
 
         private static System.Text.RegularExpressions.Regex splitQueryRegx =
-            new System.Text.RegularExpressions.Regex(@"(?<1>^[\s\t]*GO[\s\t]*\n?)", RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.ExplicitCapture | RegexOptions.Compiled);
+            new System.Text.RegularExpressions.Regex(@"(?<1>^[\s\t]*GO[\s\t]*$\n?)", RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.ExplicitCapture | RegexOptions.Compiled);
 
         /// <summary>
         /// This Regex checks for MYDB_% notation, which is not allowed.
@@ -410,13 +410,13 @@ namespace edu.zennelor.Zaldetor.Util {
             // the same session, can read the start values.
             string x =
 @"
-declare @hn nchar; 
+declare @hn nvarchar(128); 
 set @hn=host_name(); 
 declare @date datetime; 
 set @date = getdate(); 
 declare @cpustart int; 
 set @cpustart = @@CPU_BUSY; 
-declare @ip nchar; 
+declare @ip nvarchar(128); 
 set @ip = '" + ipq + @"'; 
 select @cpustart as cpustart, @ip as ip, @hn as hn into #CJOBS_TMP12345
 exec weblog.dbo.spLogSqlStatement N'" + quer + "','ZaldetorJobs',@hn,@ip,'" + wsid + @"',@date;
@@ -427,18 +427,18 @@ exec weblog.dbo.spLogSqlStatement N'" + quer + "','ZaldetorJobs',@hn,@ip,'" + ws
         public static string GetCloser(long wsid, string message) {
             if (message != null) { message = message.Replace("'", "''"); }
             return @"
-declare @hn nchar; 
+declare @r int; 
+set @r = @@rowcount; 
+declare @hn nvarchar(128); 
 select @hn=hn from #CJOBS_TMP12345; 
 declare @cpustart int; 
 select @cpustart=cpustart from #CJOBS_TMP12345; 
-declare @ip nchar; 
+declare @ip nvarchar(128); 
 select @ip=ip from #CJOBS_TMP12345; 
 declare @edate datetime; 
 set @edate = getdate(); 
 declare @btime int; 
 set @btime = @@CPU_BUSY - @cpustart; 
-declare @r int; 
-set @r = @@rowcount; 
 declare @date datetime; 
 set @date = getdate(); 
 exec weblog.dbo.spLogSqlPerformance 'ZaldetorJobs',@hn,@ip,'" + wsid + @"',@date,@btime,@edate,@r,'" + message + @"';";

@@ -71,24 +71,25 @@ namespace edu.zennelor.Zaldetor.Util {
             int height = chart.Size.Height;
 
             // create a matching bitmap and use a Graphics object to paint the chart onto it
-            Bitmap bitmap = new Bitmap(width, height);
-            Graphics g = Graphics.FromImage(bitmap);
-
-            // make it a nice background color
-            g.FillRectangle(new SolidBrush(Color.WhiteSmoke), 0, 0, width, height);
-            g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
-            // paint the chart in GDI+ - do not use the paint event unless you need it.
-            chart.Paint(g, new Rectangle(0, 0, width, height), default(SoftwareFX.ChartFX.Lite.Base.PaintFlags));
-            // save the bitmap as a JPEG
-            if (string.IsNullOrEmpty(name) || name != Path.GetFileName(name))
+            using (Bitmap bitmap = new Bitmap(width, height))
+            using (Graphics g = Graphics.FromImage(bitmap))
+            using (SolidBrush background = new SolidBrush(Color.WhiteSmoke))
             {
-                throw new ArgumentException("Invalid plot file name: " + name);
+                // make it a nice background color
+                g.FillRectangle(background, 0, 0, width, height);
+                g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
+                // paint the chart in GDI+ - do not use the paint event unless you need it.
+                chart.Paint(g, new Rectangle(0, 0, width, height), default(SoftwareFX.ChartFX.Lite.Base.PaintFlags));
+                // save the bitmap as a JPEG
+                if (string.IsNullOrEmpty(name) || name != Path.GetFileName(name))
+                {
+                    throw new ArgumentException("Invalid plot file name: " + name);
+                }
+                // The file is created under the share path and returned as the matching url.
+                using (FileStream fs = File.Create(this.path + name))
+                    bitmap.Save(fs, ImageFormat.Jpeg);
+                return this.url + name;
             }
-            // The file is created under the share path and returned as the matching url.
-            FileStream fs = File.Create(this.path + name);
-            bitmap.Save(fs, ImageFormat.Jpeg);
-            fs.Close();
-            return this.url + name;
         }
 
         protected string[] CheckSeries(string[] series, DataSet ds)

@@ -85,6 +85,10 @@ namespace edu.zennelor.Zaldetor.Web {
 			if ( Session["TARGET"].ToString().CompareTo("ANY") != 0 ) {
 				clauses.Push(" target = '" + targetDdl.SelectedItem.Text.Replace("'", "''") + "'");
 			}
+			if ( Session["TIME_SUBMIT"].ToString().CompareTo("All") != 0 ) {
+				// submitted on or after the day the chosen item holds
+				clauses.Push(" datediff(dd, timesubmit, getdate()) <= " + (DateTime.Today - DateTime.Parse(sinceDdl.SelectedItem.Value)).Days);
+			}
 			if ( Session["namelike"].ToString().Length > 0 ) {
 				clauses.Push(" taskname like '%" + nameBox.Text.Replace("'", "''") + "%' ");
 			}
@@ -134,9 +138,9 @@ namespace edu.zennelor.Zaldetor.Web {
 
 			// Truncate long text values, all this to shorten an overly long query
 			for ( int nRow = 0; nRow < ds.Tables[0].Rows.Count; nRow++ ) {
-				// The last five result columns are never truncated. Other string values longer
-				// than 30 characters keep only their first 30.
-				for ( int nCol = 0; nCol < ds.Tables[0].Columns.Count - 5; nCol++ ) {
+				// The last four result columns (machine, the status html, elapsed and target) are
+				// never truncated. Other string values longer than 30 characters keep only their first 30.
+				for ( int nCol = 0; nCol < ds.Tables[0].Columns.Count - 4; nCol++ ) {
 
 					if ( ds.Tables[0].Rows[nRow][nCol] is string && ds.Tables[0].Rows[nRow][nCol].ToString().Length > 30 )
 						ds.Tables[0].Rows[nRow][nCol] = ds.Tables[0].Rows[nRow][nCol].ToString().Substring(0, 30);

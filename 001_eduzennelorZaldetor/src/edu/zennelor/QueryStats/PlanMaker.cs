@@ -151,8 +151,12 @@ namespace edu.zennelor.QueryStats
 				// 440.
 				height = maxHeight(heights)*70 - NODE_YSPACE + TOP_M + BOT_M;
 				width = maxWidth(heights)*150 + RIGHT_M + LEFT_M - NODE_XSPACE;
-				//crop bm
-				bm[PlanNum] = Crop(bm[PlanNum],width,height);
+				//crop bm, releasing the canvas
+				g.Dispose();
+				bg.Dispose();
+				Bitmap canvas = bm[PlanNum];
+				bm[PlanNum] = Crop(canvas,width,height);
+				canvas.Dispose();
 				Sizes[PlanNum] = new Point(width,height);
 				
 			}
@@ -208,12 +212,13 @@ namespace edu.zennelor.QueryStats
 		{
 			Bitmap cropped = new Bitmap(width,height);
 
-			Graphics g=Graphics.FromImage(cropped);
-
-			// Draw a portion of the bmSrc bitmap to fill the entire
-			// destination bitmap. Let GDI+ do all the work...
-			g.DrawImage(src, new Rectangle(-1, -1, src.Width,
-				src.Height), 0, 0, src.Width, src.Height, GraphicsUnit.Pixel);
+			using (Graphics g=Graphics.FromImage(cropped))
+			{
+				// Draw a portion of the bmSrc bitmap to fill the entire
+				// destination bitmap. Let GDI+ do all the work...
+				g.DrawImage(src, new Rectangle(-1, -1, src.Width,
+					src.Height), 0, 0, src.Width, src.Height, GraphicsUnit.Pixel);
+			}
 			return cropped;
 
 		}
