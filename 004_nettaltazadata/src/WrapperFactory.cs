@@ -57,14 +57,21 @@ namespace net.taltaza.data
 			{
 				for (int c = 0; c < dw.ColCount; c++)
 				{
-					string v = r == -1 ? dw.ColName(c) : VOTableUtil.Text(dw[r, c]);
-					if (v != null && v.IndexOfAny(new char[] { ',', '"', '\r', '\n' }) >= 0)
-						v = "\"" + v.Replace("\"", "\"\"") + "\"";
-					sb.Append((c > 0 ? "," : "") + v);
+					sb.Append((c > 0 ? "," : "") + CSVField(r == -1 ? dw.ColName(c) : VOTableUtil.Text(dw[r, c])));
 				}
 				sb.Append(newline);
 			}
 			return sb.ToString();
+		}
+
+		/// <summary>
+		/// A CSV field: quoted, its quotes doubled, when it holds a comma, a quote or a line end.
+		/// </summary>
+		public static string CSVField(string v)
+		{
+			if (v != null && v.IndexOfAny(new char[] { ',', '"', '\r', '\n' }) >= 0)
+				v = "\"" + v.Replace("\"", "\"\"") + "\"";
+			return v;
 		}
 	}
 }

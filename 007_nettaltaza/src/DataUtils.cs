@@ -199,8 +199,7 @@ namespace net.taltaza {
 							 if (isFirst) isFirst = false; else xw.Write(",");
 							 string s = row[col].ToString();
 							 if (s.Length == 0) s = "null";
-							 if (s.IndexOfAny(new char[] {',', '"', '\r', '\n'}) > -1) s = "\"" + s.Replace("\"", "\"\"") + "\"";
-							 xw.Write(s);
+							 xw.Write(WrapperFactory.CSVField(s));
 						 }
 					xw.WriteLine();
 				}

@@ -175,37 +175,14 @@ namespace edu.zennelor.Zaldetor.Users
             }
         }
 
+        /// <summary>
+        /// The same insert as CreateAccountStatement.
+        /// </summary>
         public string ReplicateAccountStatement
         {
             get
             {
-                StringBuilder sqlString = new StringBuilder();
-                sqlString.Append("insert into users (");
-                string keyname;
-                foreach (Object key in this.Keys)
-                {
-                    keyname = key.ToString();
-                    if (keyname.CompareTo(MAX_SIZE) != 0)
-                    {
-                        keyname = keyname.Replace("@", "");
-                        sqlString.Append(keyname);
-                        sqlString.Append(",");
-                    }
-                }
-                sqlString.Append("lastmodified ");
-
-                sqlString.Append(") VALUES (");
-                foreach (Object key in this.Keys)
-                {
-                    if (key.ToString().CompareTo(MAX_SIZE) != 0)
-                    {
-                        sqlString.Append(key);
-                        sqlString.Append(",");
-                    }
-                }
-                sqlString.Append("getdate()");
-                sqlString.Append(")");
-                return sqlString.ToString();
+                return CreateAccountStatement;
             }
         }
 
