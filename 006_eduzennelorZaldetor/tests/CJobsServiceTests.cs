@@ -150,6 +150,7 @@ namespace edu.zennelor.Zaldetor.Service
                 Assert.AreEqual(1, WaitFor(running, 1).Status);
                 Process.Start("kill", "-TERM " + service.Id).WaitForExit();
                 Assert.IsTrue(service.WaitForExit(15000), "the service did not stop");
+                Assert.AreEqual(0, service.ExitCode);
             }
             finally
             {

@@ -61,6 +61,10 @@ where qq.queue = s1.queue and qq.target = s1.target
         {
             Halt();
             thisThread.Abort();
+            // The connection is closed once the thread has ended: left to the finalizer, it fails
+            // the process's exit.
+            thisThread.Join();
+            con.Close();
         }
 
         /// <summary>
