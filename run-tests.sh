@@ -21,7 +21,7 @@ bash stubs/sqlserver/run.sh 1433 "$run/sql" || { echo "SQL Server stand-in did n
 bash site/start.sh 8080 || { echo "web site did not start"; rc=1; }
 
 passed=0; failed=0
-for proj in 0*/*.csproj; do
+for proj in */*.csproj; do
   part=$(dirname "$proj")
   [ -d "$part/tests" ] || ls "$part"/src/*Tests.cs >/dev/null 2>&1 || continue
   name=$(sed -n 's:.*<AssemblyName>\(.*\)</AssemblyName>.*:\1:p' "$proj")

@@ -2,7 +2,7 @@
 # Starts/stops the SQL Server stand-in (a TDS server over SQLite, see Server.cs).
 #   bash stubs/sqlserver/run.sh [port=1433] [datadir=/tmp/sql1433]   build if needed, start in the background
 #   bash stubs/sqlserver/run.sh stop [datadir=/tmp/sql1433]
-# On start, every 001_eduzennelorZaldetor/db/*.sql whose first line is "-- catalog: NAME" runs
+# On start, every edu.zennelor.Zaldetor/db/*.sql whose first line is "-- catalog: NAME" runs
 # into catalog NAME when that catalog is new (file-name order).
 set -e
 here="$(cd "$(dirname "$0")" && pwd)"
@@ -28,7 +28,7 @@ if [ -f "$dir/server.pid" ] && kill -0 "$(cat "$dir/server.pid")" 2>/dev/null; t
     echo "already running (pid $(cat "$dir/server.pid"))"; exit 0
 fi
 rm -f "$dir/server.ready"
-nohup dotnet "$dll" "$port" "$dir" "$root/001_eduzennelorZaldetor/db" >>"$dir/server.log" 2>&1 </dev/null &
+nohup dotnet "$dll" "$port" "$dir" "$root/edu.zennelor.Zaldetor/db" >>"$dir/server.log" 2>&1 </dev/null &
 echo $! >"$dir/server.pid"
 for _ in $(seq 600); do
     # the server writes server.ready once it listens
