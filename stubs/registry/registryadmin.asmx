@@ -1,6 +1,6 @@
 <%@ WebService Language="C#" Class="RegistryStandIn.RegistryAdmin" %>
 // Stand-in for the remote registry web service (registryadmin.asmx) that net.taltaza.RegistryTools
-// calls through its SOAP proxy (007_nettaltaza/src/Registry/Reference.cs). It answers the two calls
+// calls through its SOAP proxy (net.taltaza/src/Registry/Reference.cs). It answers the two calls
 // RegistryTools makes, QueryRegistry and DSQueryRegistry, by filtering the resource table in
 // resources.txt (tab-separated, header line = column names) with the caller's predicate, read as a
 // DataTable filter expression with an optional trailing "order by ..." clause.
