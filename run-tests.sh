@@ -39,7 +39,7 @@ for proj in */*.csproj; do
   passed=$((passed + n - e - f - i)); failed=$((failed + e + f))
 done
 # The console programs: stress checks the Users rules (exit 0, no FAIL), debugCL runs.
-for exe in 008_stress/bin/Debug/net48/stress.exe debugCL/bin/Debug/net48/debugCL.exe; do
+for exe in stress/bin/Debug/net48/stress.exe debugCL/bin/Debug/net48/debugCL.exe; do
   log="$run/$(basename "$exe").log"
   if mono "$exe" > "$log" 2>&1 < /dev/null && ! grep -q FAIL "$log"; then
     echo "== $exe: ok"; passed=$((passed + 1))
