@@ -22,9 +22,8 @@ namespace debugCL
         static void UsersServiceTest()
         {
             Users users = new Users();
-            // The filter string embeds the same number as DUMMYID, so the admin call fetches that
-            // user's records.
-            CJUser[] lstUser = users.GetUsers(ADMINDUMMYID, "x", "wsid : 1824103741");
+            // The filter names DUMMYID, so the admin call fetches that user's records.
+            CJUser[] lstUser = users.GetUsers(ADMINDUMMYID, "x", "wsid : " + DUMMYID);
             // Throws if the query returns no users; no empty check is made.
             CJUser userToAdd = lstUser[0];
             Console.WriteLine(CJUserHelper.CJUser2String(userToAdd));
