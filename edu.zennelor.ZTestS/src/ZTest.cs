@@ -63,7 +63,7 @@ namespace edu.zennelor.ZTestS
 				// SOAP and ZTestException failures show only their message; any other exception
 				// shows its full text.
 				if(e is SoapException)
-					s = (e as SoapException).Message;
+					s = e.Message;
 				else if(e is ZTestException)
 					s = e.Message;
 				else
