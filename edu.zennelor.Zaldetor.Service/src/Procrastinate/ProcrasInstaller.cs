@@ -16,7 +16,6 @@ namespace edu.zennelor.Zaldetor.Procrastinate
 		public ProcrasInstaller()
 		{
 			InitializeComponent();
-			components = components;
 		}
 
 		#region Component Designer generated code
