@@ -43,7 +43,7 @@ namespace edu.zennelor.Zaldetor.Service
         public static void Main(string[] args)
         {
             // Only a default; OnStart always replaces it from ServiceMode.
-            MODE = 2;
+            MODE = BOTH;
             // Any command-line argument runs the service in the console instead of under the
             // service controller.
             if (args.Length > 0)
