@@ -402,19 +402,19 @@ where status = 2
                     {
                         DataSet ds = BatchAdminQuery(rjqCom);
                         Console.WriteLine("PASS");
-                        DataTable qu4 = ds.Tables[1];
+                        DataTable targetLimits = ds.Tables[1];
                         Job[] ja = edu.zennelor.Zaldetor.Util.DataConverter.dataTable2Job(ds.Tables[0]);
                         if (ds.Tables[0].Rows.Count != 0)
                         {
                             string context;
                             int running, exec_cap;
-                            int getter;
+                            int jobsStarted;
                             int start;
 
-                            foreach (DataRow dr_ in qu4.Rows)
+                            foreach (DataRow dr_ in targetLimits.Rows)
                             {
                                 context = dr_[CONTEXT].ToString().ToUpper();
-                                getter = 0;
+                                jobsStarted = 0;
                                 exec_cap = (int)dr_[EXEC_CAP];
                                 // NULL means the target has no running jobs; see the outer join in
                                 // RUN_JOBS_QUERY.
@@ -431,7 +431,7 @@ where status = 2
                                     userAdded.Clear();
                                     for (int i = 0; i < ja.Length; i++)
                                     {
-                                        if (getter >= start)
+                                        if (jobsStarted >= start)
                                             break;
                                         // Targets are compared case-insensitively. Jobs are
                                         // scanned in submit order, so the oldest eligible jobs
@@ -440,7 +440,7 @@ where status = 2
                                         {
                                             new RunningJobThread(ja[i]).StartJobThread();
                                             userAdded.Add(ja[i].WebServicesID, null);
-                                            getter++;
+                                            jobsStarted++;
                                         }
                                     }
                                 }
