@@ -282,14 +282,14 @@ namespace net.taltaza.data
             // Each column gets its learned SQL type and a trailing comma. The last comma is
             // removed after the loop. For example, columns a and b give "[a] Int,\n[b]
             // VarChar(MAX)".
-            for (int idndex = 0; idndex < csi.ColumnNames.Length; idndex++)
+            for (int index = 0; index < csi.ColumnNames.Length; index++)
             {
-                sqlCreate += "\n[" + EscapeName(csi.ColumnNames[idndex]) + "]";
-                sqlCreate += " " + csi.GetSqlType(idndex);
+                sqlCreate += "\n[" + EscapeName(csi.ColumnNames[index]) + "]";
+                sqlCreate += " " + csi.GetSqlType(index);
 
                 // VarChar columns get (MAX), so no learned text value is cut short however long it
                 // is.
-                if (csi.GetSqlType(idndex) == System.Data.SqlDbType.VarChar)
+                if (csi.GetSqlType(index) == System.Data.SqlDbType.VarChar)
                 { sqlCreate += "(MAX)"; }
                 
                 sqlCreate += ",";  // Because we are about to add another type to this table
