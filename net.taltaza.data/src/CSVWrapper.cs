@@ -40,7 +40,7 @@ namespace net.taltaza.data
 			string line = null;
 			
 			separator = ',';
-			string l = null;
+			string header = null;
 			
 			// rr starts at -1 so that AddColumn treats the first line read as the header; each
 			// later NewRow moves rr on by one.
@@ -49,14 +49,14 @@ namespace net.taltaza.data
 			{
 				line = sr.ReadLine();
 				w.cc = 0; // start at the beginning
-				if (l == null)
+				if (header == null)
 				{
 					// Only the header line picks the separator; every later line is split with the
 					// same character.
-					l = line.Trim();
-					string[] commaCells = l.Split((new char[]{','}));
-					string[] tabCells = l.Split((new char[]{'\t'}));
-					string[] spaceCells = l.Split((new char[]{' '}));
+					header = line.Trim();
+					string[] commaCells = header.Split((new char[]{','}));
+					string[] tabCells = header.Split((new char[]{'\t'}));
+					string[] spaceCells = header.Split((new char[]{' '}));
 					
 					// The separator giving strictly the most cells wins; on a tie, including a
 					// line with no separator at all, it falls back to a space.
@@ -78,16 +78,16 @@ namespace net.taltaza.data
 					// start with a fresh row
 					w.NewRow();
 				}
-				string[] ns2 = line.Split((new char[]{separator}));
+				string[] cells = line.Split((new char[]{separator}));
 				
-				foreach (string val in ns2)
+				foreach (string val in cells)
 				{
 					w.AddColumn(val);
 				}
 				
 				// rr reaches 999 after the thousandth data row, so at most PREVIEW_CHUNK rows are
 				// sampled for types.
-				if ((l != null) && (w.rr == 999))
+				if ((header != null) && (w.rr == 999))
 				{
 					// we don't need to pre-determine the schema for an entire
 					// file, so just read the schema for a sampling of rows
