@@ -192,9 +192,9 @@ namespace net.taltaza.data
 			return ((ColumnHeader)headers[c]).Name;
 		}
 		
-		public void  ColName(int c, string s)
+		public void  ColName(int c, string name)
 		{
-			((ColumnHeader)headers[c]).Name = s;
+			((ColumnHeader)headers[c]).Name = name;
 		}
 		
 		/// <summary> Returns the data type associated with a

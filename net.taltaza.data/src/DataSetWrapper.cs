@@ -82,9 +82,9 @@ namespace net.taltaza.data
 			return Table.Columns[c].ColumnName;
 		}
 
-		public void ColName(int c, string a)
+		public void ColName(int c, string name)
 		{
-			Table.Columns[c].ColumnName = a;
+			Table.Columns[c].ColumnName = name;
 		}
 
 		public object ColType(int c)

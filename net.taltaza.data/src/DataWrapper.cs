@@ -60,7 +60,7 @@ namespace net.taltaza.data
 		/// </summary>
 		string ColName(int c);
 
-		void  ColName(int c, string a);
+		void  ColName(int c, string name);
 		
 		
 		/// <summary> Returns the data type associated with a

@@ -117,9 +117,9 @@ namespace net.taltaza.data
 			return Table.FIELD[c].name;
 		}
 
-		public void ColName(int c, string a)
+		public void ColName(int c, string name)
 		{
-			Table.FIELD[c].name = a;
+			Table.FIELD[c].name = name;
 		}
 
 		public object ColType(int c)
