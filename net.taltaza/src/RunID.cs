@@ -41,7 +41,7 @@ namespace net.taltaza
 		public static string taltaza_id {
 			
 			get {
-				return ConfigurationSettings.AppSettings["TALTAZA_ID"] != null?ConfigurationSettings.AppSettings["TALTAZA_ID"].ToString():"NotConfigured";
+				return ConfigurationSettings.AppSettings["TALTAZA_ID"] != null?ConfigurationSettings.AppSettings["TALTAZA_ID"]:"NotConfigured";
 			}
 		}
 		
