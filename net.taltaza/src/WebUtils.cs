@@ -31,7 +31,6 @@ namespace net.taltaza {
 			e = e.Replace("\r", "");
 			e = e.Replace("\"", "\'");
 			int a=0,ib=0;
-			string s="";
 			
 			while(ib+a < e.Length) {
 				if(e[a+ib] == '<' && ib+a+2 < e.Length && e[ib+a+1] == 'b' && 
@@ -47,7 +46,7 @@ namespace net.taltaza {
 					a = 0;
 				} else a++;
 			}
-			return s + " " + e;
+			return " " + e;
 		}
 		
 
