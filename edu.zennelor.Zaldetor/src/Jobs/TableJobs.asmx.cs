@@ -84,15 +84,13 @@ and created_table = @TNAME
 		public DataSet ListQuickOutputTypes() 
 		{
 			JobUsers rq = new JobUsers();
-			DataSet results = SqlFactory.select((SqlJob)rq,"select Outputtype,Description from Output where visible >= " + 5);
-			return results;
+			return SqlFactory.select(rq,"select Outputtype,Description from Output where visible >= " + 5);
 		}
 		
 		public DataSet ListLongOutputTypes() 
 		{
 			JobUsers rq = new JobUsers();
-			DataSet results = SqlFactory.select((SqlJob)rq,"select Outputtype,Description from Output where visible >= " + 10);
-			return results;
+			return SqlFactory.select(rq,"select Outputtype,Description from Output where visible >= " + 10);
 		}
 		
 
@@ -105,7 +103,7 @@ and created_table = @TNAME
 			JobGroups tq = new JobGroups();
 			tq.SetValue("@WebServicesID",wsid);
 			
-			return DataConverter.dataSet2Table(SqlFactory.select((SqlJob)tq,JobGroups.ListGroupTablesStatement));
+			return DataConverter.dataSet2Table(SqlFactory.select(tq,JobGroups.ListGroupTablesStatement));
 			
 		}
 		
@@ -286,13 +284,11 @@ and g.gid = -1
 			}
 			
 			ZaldetorJobs cj = new ZaldetorJobs();
-			long jid = (cj.SubmitNonQueryJob(wsid, qry,target, 
+			return cj.SubmitNonQueryJob(wsid, qry,target, 
 											taskName,
 											500, 
 											0, 
-											outputType, args));
-
-			return jid;	
+											outputType, args);
 			
 		}
 		

@@ -408,7 +408,7 @@ namespace edu.zennelor.Zaldetor.Util {
             string ipq = ip == null ? null : ip.Replace("'", "''");
             // Columns are stashed in #CJOBS_TMP12345 so that the SQL from GetCloser, run later in
             // the same session, can read the start values.
-            string x =
+            return
 @"
 declare @hn nvarchar(128); 
 set @hn=host_name(); 
@@ -421,7 +421,6 @@ set @ip = '" + ipq + @"';
 select @cpustart as cpustart, @ip as ip, @hn as hn into #CJOBS_TMP12345
 exec weblog.dbo.spLogSqlStatement N'" + quer + "','ZaldetorJobs',@hn,@ip,'" + wsid + @"',@date;
 ";
-            return x;
         }
 
         public static string GetCloser(long wsid, string message) {

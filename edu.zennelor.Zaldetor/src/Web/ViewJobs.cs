@@ -120,7 +120,6 @@ namespace edu.zennelor.Zaldetor.Web {
 			string elapsedTime = " convert(varchar, " + elapsedHours + ")+':'+convert(varchar, " + elapsedSeconds + ")+':'+convert(varchar," + timefinish + ") as elapsed ";
 			string target_Query = " (rtrim(convert(char,target))+'/'+rtrim(convert(char,estimate)))as tq ";
 
-			ds = new DataSet();
 			ds = zaldetorJobs.FindJobWithStatusDataSet(wsid, setSize, position, 
 			                                      "jobid,taskname,timesubmit,outputtype,target,rows,estimate,query,\r\n\t\t\t\thostip as machine,html as status," + elapsedTime + "," + target_Query, whereClause, false, 60);
 			DataSet jobCountWrapper = zaldetorJobs.FindJobWithStatusDataSet(wsid, setSize, -1, 

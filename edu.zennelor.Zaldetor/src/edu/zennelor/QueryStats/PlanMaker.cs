@@ -812,16 +812,13 @@ namespace edu.zennelor.QueryStats
 		//replacing database notation with sql notation.
 		private string clean(string s)
 		{
-			string ret = s.Replace("[","").Replace("]","")
+			return s.Replace("[","").Replace("]","")
 				.Replace("="," = ")
 				.Replace(">"," > ")
 				.Replace("<"," < ")
 				.Replace("(","").Replace(")","")
 				.Replace("Convert","")
 				.Trim();
-
-			return ret;
-
 		}
 
 		//decides a node's relative cost, returns formatted string to caller
@@ -849,13 +846,11 @@ namespace edu.zennelor.QueryStats
 			string g = hc.Substring(2, 2);
 			string b = hc.Substring(4, 2);
 
-			Color color = Color.Empty; 
 			int ri = Int32.Parse(r, System.Globalization.NumberStyles.HexNumber);
 			int gi = Int32.Parse(g, System.Globalization.NumberStyles.HexNumber);
 			int bi = Int32.Parse(b, System.Globalization.NumberStyles.HexNumber);
 					
-			color = Color.FromArgb(ri, gi, bi);
-			return color;
+			return Color.FromArgb(ri, gi, bi);
 		}
 
 		public static string ExtractHexDigits(string input)
