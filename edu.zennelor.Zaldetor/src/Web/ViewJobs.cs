@@ -112,12 +112,12 @@ namespace edu.zennelor.Zaldetor.Web {
 
 			//form values to put into query
 			ZaldetorJobs zaldetorJobs = new ZaldetorJobs();
-			// timefinish is the seconds part and elapsedSeconds the minutes part. The elapsed
-			// column is unpadded, e.g. 1:5:3, and whole days are dropped.
-			string timefinish = "datepart(ss,timeend - timestart)";
-			string elapsedSeconds = "datepart(mi,timeend - timestart)";
+			// The elapsed column is hours:minutes:seconds, unpadded, e.g. 1:5:3, and whole days
+			// are dropped.
+			string elapsedSeconds = "datepart(ss,timeend - timestart)";
+			string elapsedMinutes = "datepart(mi,timeend - timestart)";
 			string elapsedHours = "datepart(hh,timeend - timestart)";
-			string elapsedTime = " convert(varchar, " + elapsedHours + ")+':'+convert(varchar, " + elapsedSeconds + ")+':'+convert(varchar," + timefinish + ") as elapsed ";
+			string elapsedTime = " convert(varchar, " + elapsedHours + ")+':'+convert(varchar, " + elapsedMinutes + ")+':'+convert(varchar," + elapsedSeconds + ") as elapsed ";
 			string target_Query = " (rtrim(convert(char,target))+'/'+rtrim(convert(char,estimate)))as tq ";
 
 			ds = zaldetorJobs.FindJobWithStatusDataSet(wsid, setSize, position, 
