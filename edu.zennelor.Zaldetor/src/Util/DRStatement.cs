@@ -105,7 +105,7 @@ namespace edu.zennelor.Zaldetor.Util {
 			string ddl = "";
 			DataTable schema = reader.GetSchemaTable();
 			foreach (DataRow col in schema.Rows) {
-				string type = Swizle(col["DataTypeName"].ToString());
+				string type = MyDBColumnType(col["DataTypeName"].ToString());
 				int size = (int)col["ColumnSize"];
 				if (type.ToLower().IndexOf("char") > -1 || type.ToLower().IndexOf("binary") > -1) {
 					type += (size <= 0 || size > 8000) ? "(max)" : "(" + size + ")";

@@ -14,12 +14,12 @@ namespace edu.zennelor.Zaldetor.Util {
         {
             get
             {
-                string dll = ConfigurationManager.AppSettings["do_weblog"];
+                string setting = ConfigurationManager.AppSettings["do_weblog"];
 
-                if (dll != null)
+                if (setting != null)
                 {
                     // Throws FormatException when the setting is not "true" or "false".
-                    return bool.Parse(dll);
+                    return bool.Parse(setting);
                 }
                 else
                 {
@@ -468,22 +468,22 @@ exec weblog.dbo.spLogSqlPerformance 'ZaldetorJobs',@hn,@ip,'" + wsid + @"',@date
                                 Match mm = m.Match(qry);
                                 while (mm.Success) {
                                     bool isFunct = false;
-                                    string something = mm.Result("$1");
+                                    string objectName = mm.Result("$1");
 
                                     // Names that already have more parts, such as ctx.db.obj, are
                                     // left untouched.
-                                    if (something.IndexOf('.') > -1) {
+                                    if (objectName.IndexOf('.') > -1) {
                                         mm = mm.NextMatch();
                                         continue;
                                     }
 
 
-                                    if (something.Trim().EndsWith(")") && something.IndexOf("(") > -1) {
+                                    if (objectName.Trim().EndsWith(")") && objectName.IndexOf("(") > -1) {
                                         isFunct = true;
                                         // A function may only come from the host the query runs
                                         // on, because it is rewritten without a host part.
                                         if (s.Host.ToLower().Trim().CompareTo(chosenHost) != 0) {
-                                            throw new ZaldetorJobsException(something + " is invalid: You cannot call functions from outside than their original context. The only allowed prefix for functions is 'dbo'.");
+                                            throw new ZaldetorJobsException(objectName + " is invalid: You cannot call functions from outside than their original context. The only allowed prefix for functions is 'dbo'.");
                                         }
                                     }
 
@@ -493,9 +493,9 @@ exec weblog.dbo.spLogSqlPerformance 'ZaldetorJobs',@hn,@ip,'" + wsid + @"',@date
                                         // Functions get catalog.dbo.fn, and tables get
                                         // host.catalog.dbo.obj from the closest queue for that
                                         // target.
-                                        qry = qry.Replace(mm.Value, " [" + chosen.Catalog + "].dbo." + something);
+                                        qry = qry.Replace(mm.Value, " [" + chosen.Catalog + "].dbo." + objectName);
                                     } else {
-                                        qry = qry.Replace(mm.Value, " [" + chosen.Host + "].[" + chosen.Catalog + "].dbo." + something);
+                                        qry = qry.Replace(mm.Value, " [" + chosen.Host + "].[" + chosen.Catalog + "].dbo." + objectName);
                                     }
 
                                     mm = mm.NextMatch();

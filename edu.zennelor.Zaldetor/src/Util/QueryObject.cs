@@ -81,7 +81,7 @@ namespace edu.zennelor.Zaldetor.Util {
             return (minQueue == job.Estimate);
         }
 
-        protected string Swizle(string TypeName) {
+        protected string MyDBColumnType(string TypeName) {
 		
 			// Any DECIMAL type, with or without precision, is reported as real.
 			if(TypeName.ToUpper().StartsWith("DECIMAL")) { return "real"; }

@@ -38,7 +38,7 @@ public class CreateGroup : System.Web.UI.Page {
         this.Load += new System.EventHandler(this.Page_Load);
     }
 
-    protected void Go(Object asdf, EventArgs args) {
+    protected void Go(Object sender, EventArgs args) {
         // Name and description both need at least three characters; on failure there is no
         // redirect, so lmessage is shown on this page.
         if (description == null || description.Length < 3 || nameBox.Text.Length < 3) {
