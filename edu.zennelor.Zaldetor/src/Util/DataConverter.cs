@@ -33,8 +33,8 @@ namespace edu.zennelor.Zaldetor.Util
 						// the field keeps its default rather than failing the parse.
 						if(row[column] != null && row[column].ToString().Length > 0)
 						{
-							string methodName = column.ColumnName.ToLower();
-							switch (methodName)
+							string columnName = column.ColumnName.ToLower();
+							switch (columnName)
 							{
 								case "matchthis":
 									filter.MatchThis = row[column].ToString();
@@ -90,8 +90,8 @@ namespace edu.zennelor.Zaldetor.Util
 					{
 						if(row[column] != null && row[column].ToString().Length > 0)
 						{
-							string methodName = column.ColumnName.ToLower();
-							switch (methodName)
+							string columnName = column.ColumnName.ToLower();
+							switch (columnName)
 							{
 								case "cstringextra":
 									server.CStringExtra = row[column].ToString();
@@ -156,8 +156,8 @@ namespace edu.zennelor.Zaldetor.Util
                     {
                         if (row[column] != null && row[column].ToString().Length > 0)
                         {
-                            string methodName = column.ColumnName.ToLower();
-                            switch (methodName)
+                            string columnName = column.ColumnName.ToLower();
+                            switch (columnName)
                             {
                                 case "gvisible":
                                     // A direct cast, not a parse: the column must hold a boolean
@@ -232,8 +232,8 @@ namespace edu.zennelor.Zaldetor.Util
                     {
                         if (row[column] != null && row[column].ToString().Length > 0)
                         {
-                            string methodName = column.ColumnName.ToLower();
-                            switch (methodName)
+                            string columnName = column.ColumnName.ToLower();
+                            switch (columnName)
                             {
                                 case "gvisible":
                                     user.GVisible = (bool)row[column];
@@ -452,8 +452,8 @@ namespace edu.zennelor.Zaldetor.Util
 				{
 					if(row[column] != null && row[column].ToString().Length > 0)
 					{
-						string methodName = column.ColumnName.ToLower();
-						switch (methodName)
+						string columnName = column.ColumnName.ToLower();
+						switch (columnName)
 						{
 							case "jobid":
 								job.JobID = long.Parse(row[column].ToString());
@@ -536,8 +536,8 @@ namespace edu.zennelor.Zaldetor.Util
 				{
 					if(row[column] != null && row[column].ToString().Length > 0)
 					{
-						string methodName = column.ColumnName.ToLower();
-						switch (methodName)
+						string columnName = column.ColumnName.ToLower();
+						switch (columnName)
 						{
 							case "name":
 								server.Name = row[column].ToString();
@@ -587,8 +587,8 @@ namespace edu.zennelor.Zaldetor.Util
 				{
 					if(row[column] != null && row[column].ToString().Length > 0)
 					{
-						string methodName = column.ColumnName.ToLower();
-						switch (methodName)
+						string columnName = column.ColumnName.ToLower();
+						switch (columnName)
 						{
 							case "jobid":
 								job.JobID = long.Parse(row[column].ToString());
@@ -671,8 +671,8 @@ namespace edu.zennelor.Zaldetor.Util
 					{
 						if(row[column] != null && row[column].ToString().Length > 0)
 						{
-							string methodName = column.ColumnName.ToLower();
-							switch (methodName)
+							string columnName = column.ColumnName.ToLower();
+							switch (columnName)
 							{
 								case "ismember":
 									// Needs an int column; a value of 1 means member, anything
@@ -717,8 +717,8 @@ namespace edu.zennelor.Zaldetor.Util
 					{
 						if(row[column] != null && row[column].ToString().Length > 0)
 						{
-							string methodName = column.ColumnName.ToLower();
-							switch (methodName)
+							string columnName = column.ColumnName.ToLower();
+							switch (columnName)
 							{
 								case "tablename":
 									tab.Name = row[column].ToString();
@@ -758,8 +758,8 @@ namespace edu.zennelor.Zaldetor.Util
                 {
                     if (row[column] != null && row[column].ToString().Length > 0)
                     {
-                        string methodName = column.ColumnName.ToLower();
-                        switch (methodName)
+                        string columnName = column.ColumnName.ToLower();
+                        switch (columnName)
                         {
                             case "description":
                                 type.Description = row[column] as string;
