@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Specialized;
 using System.Text.RegularExpressions;
 using System.Configuration;
-using SqlFactory = edu.zennelor.Zaldetor.Util.SqlFactory;
 using edu.zennelor.Zaldetor.Users;
 using edu.zennelor.Zaldetor.Servers;
 

@@ -26,7 +26,7 @@ using edu.zennelor.Zaldetor.Util;
 		/// <summary>
 		/// Being static, this one instance is shared by every request to the page.
 		/// </summary>
-		private static global::edu.zennelor.Zaldetor.Users.ZaldetorGroups CGroups = new global::edu.zennelor.Zaldetor.Users.ZaldetorGroups();
+		private static ZaldetorGroups CGroups = new ZaldetorGroups();
 		
 		private void Page_Load(object sender, System.EventArgs e)
 		{
