@@ -649,8 +649,7 @@ namespace edu.zennelor.Zaldetor.Util
 		}
 
 		/// <summary>
-		/// Unlike the other dataSet2 methods, the array is sized from the rows of all tables, so
-		/// rows from every table fit.
+		/// Sized from every table, as in dataSet2Filter.
 		/// </summary>
 		public static Group[] dataSet2Group(DataSet dataSet)
 		{
