@@ -64,7 +64,7 @@ namespace ms.aq.cview
 
         private void storeTableInfo(IDataReader reader, string intoTable)
         {
-            ClotTable ct = new ClotTable();
+            PlotTable ct = new PlotTable();
             ct.TableName = intoTable;
 
             for (int i = 0; i < reader.FieldCount; i++)
@@ -139,7 +139,7 @@ namespace ms.aq.cview
                 double calcT = -1;
                 qr = DateTime.Now;
 
-                Clotter c = new Clotter(
+                Plotter c = new Plotter(
                     data, ss, width, height,
                     top_m, right_m, bottom_m, left_m,
                     15, 10, 5, 5, block_size);

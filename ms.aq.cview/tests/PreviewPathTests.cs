@@ -27,7 +27,7 @@ namespace ms.aq.cview.tests
 
 			DataSet minMax = tci.ExecuteQuery(tqm.BuildMinMax(ref ss));
 			Assert.AreEqual(10, System.Convert.ToInt32(minMax.Tables[0].Rows[0]["CNT"]));
-			Clotter c = new Clotter(minMax, ss, 320, 200, 25, 25, 60, 80, 15, 10, 5, 5, 1);
+			Plotter c = new Plotter(minMax, ss, 320, 200, 25, 25, 60, 80, 15, 10, 5, 5, 1);
 			// steps of 20 and 10 from multiples of them below the minimum up past the maximum
 			Assert.AreEqual("40 340 300", c.XMin + " " + c.XMax + " " + c.XDif);
 			Assert.AreEqual("-80 60 140", c.YMin + " " + c.YMax + " " + c.YDif);

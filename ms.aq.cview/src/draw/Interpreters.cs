@@ -16,7 +16,7 @@ namespace ms.aq.cview.draw {
 		public string ColumnLabel;
 	}
 	// RowInterpreter
-	public class RowInterpreter: ClotRowInterpreter
+	public class RowInterpreter: PlotRowInterpreter
 	{
 		IDataReader reader;
 		int read = 0;

@@ -4,10 +4,10 @@ using ms.aq.cview.util;
 namespace ms.aq.cview.query {
 	public class PostQueryFactory 
 	{
-		public static string BuildInitQuery(ClotTable ct, float xmin, float xmax, float ymin, float ymax) {
+		public static string BuildInitQuery(PlotTable ct, float xmin, float xmax, float ymin, float ymax) {
 			return null;
 		}
-		public static string BuildMinMax(ClotTable ct, float xmin, float xmax, float ymin, float ymax) {
+		public static string BuildMinMax(PlotTable ct, float xmin, float xmax, float ymin, float ymax) {
 			StringBuilder sb = new StringBuilder();
 			sb.AppendLine("SELECT");
 			for(int i = 0; i<ct.XCols.Count; i++) {
@@ -24,7 +24,7 @@ namespace ms.aq.cview.query {
 			sb.Remove(sb.Length-System.Environment.NewLine.Length-1,1);
 			return sb.ToString();
 		}
-		public static string BuildDataQuery(ClotTable ct, float xmin, float xmax, float ymin, float ymax) {
+		public static string BuildDataQuery(PlotTable ct, float xmin, float xmax, float ymin, float ymax) {
 			StringBuilder sb = new StringBuilder();
 			sb.AppendLine("SELECT * FROM "+ct.TableName);
 			sb.AppendLine("WHERE");
@@ -33,12 +33,12 @@ namespace ms.aq.cview.query {
 			sb.Append(BuildConstraints(ct, xmin, xmax, ymin, ymax));
 			return sb.ToString();
 		}
-		public static string BuildFinalQuery(ClotTable ct, float xmin, float xmax, float ymin, float ymax) {
+		public static string BuildFinalQuery(PlotTable ct, float xmin, float xmax, float ymin, float ymax) {
 			return null;
 		}
 
 		// here every range is queried
-		private static string BuildConstraints(ClotTable ct, float xmin, float xmax, float ymin, float ymax) {
+		private static string BuildConstraints(PlotTable ct, float xmin, float xmax, float ymin, float ymax) {
 			StringBuilder sb = new StringBuilder();
 			for(int i = 0; i<ct.XCols.Count; i++) {
 				// Each X clause ends in AND, so at least one Y column must follow.

@@ -88,7 +88,7 @@ namespace ms.aq.cview.util
 		}
 	}
 	// Struct to hold Table name and X/Y dimension names
-	public class ClotTable
+	public class PlotTable
 	{
 		public string TableName;
 		public StringCollection XCols = new StringCollection();

@@ -20,7 +20,7 @@ namespace ms.aq.cview.draw
     /// min/max table and draws the frame and ticks, DrawPoints adds the data and Save writes the
     /// PNG.
     /// </summary>
-    public class Clotter
+    public class Plotter
     {
 	#region variables
 	
@@ -70,7 +70,7 @@ namespace ms.aq.cview.draw
             return ss.Trim(new char[] { '&' }).Trim(new char[] { '[' }).Trim(new char[] { ']' });
         }
 
-        public Clotter(DataSet minMax, SelectionSets ss, int width, int height, int top_m, int right_m, int bottom_m,
+        public Plotter(DataSet minMax, SelectionSets ss, int width, int height, int top_m, int right_m, int bottom_m,
             int left_m, int major_ticks, int tick_width, int minor_ticks, int minor_tick_width, int block_size)
         {
             Width = width; Height = height; TopMargin = top_m; BottomMargin = bottom_m;

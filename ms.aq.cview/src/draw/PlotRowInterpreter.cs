@@ -2,7 +2,7 @@ using System.Data;
 
 namespace ms.aq.cview.draw
 {
-    public interface ClotRowInterpreter
+    public interface PlotRowInterpreter
     {
         void SetReader(IDataReader reader_);
         PlotPoint[] InitRowPoints();
