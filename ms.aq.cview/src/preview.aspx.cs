@@ -131,7 +131,7 @@ namespace ms.aq.cview
                 DateTime qr = DateTime.Now;
                 DataSet data = tc_int.ExecuteQuery(query);
 
-                double queryT = ((TimeSpan)(DateTime.Now - qr)).TotalSeconds;
+                double queryT = (DateTime.Now - qr).TotalSeconds;
 
                 MemoryStream iMApStream = new MemoryStream();
 
@@ -157,7 +157,7 @@ namespace ms.aq.cview
                 c.DrawPoints(binned, out Legend);
                
                 c.Save(iMApStream);
-                calcT = ((TimeSpan)(DateTime.Now - qr)).TotalSeconds;
+                calcT = (DateTime.Now - qr).TotalSeconds;
 
                 iMApStream.Position = 0;
                 Session["ISTREAM"] = iMApStream;

@@ -122,7 +122,7 @@ namespace ms.aq.cview.draw
             DBNumber seriesMin, seriesMax, seriesDif;
             foreach (string drawingPane in drawingPanes)
             {
-                dp = (string)drawingPane;
+                dp = drawingPane;
                 try
                 {
                     // A series prefix with an empty collection has no column chosen yet and is
@@ -385,7 +385,7 @@ namespace ms.aq.cview.draw
                 }
                 else
                 {
-                    divisor = Math.Round((double)(((double)min) / (double)dx));
+                    divisor = Math.Round(((double)min) / (double)dx);
                 }
 
                 x0 = (DBNumber)(((double)dx) * divisor);

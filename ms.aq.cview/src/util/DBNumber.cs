@@ -49,7 +49,7 @@ namespace ms.aq.cview.util {
 		}
 		public DBNumber Add( double a ) {
 			if (this is DBInt) {
-				return new DBFloat((double)((long)this + a));
+				return new DBFloat((long)this + a);
 			} else if (this is DBFloat) {
 				return new DBFloat((double)this + a);
 			}
@@ -79,7 +79,7 @@ namespace ms.aq.cview.util {
 		}
 		public DBNumber Sub(double a) {
 			if (this is DBInt) {
-				return new DBFloat((double)((long)this - a));
+				return new DBFloat((long)this - a);
 			} else if( this is DBFloat ) {
 				return new DBFloat((double)this - a);
 			}
