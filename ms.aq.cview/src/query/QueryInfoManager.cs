@@ -172,8 +172,7 @@ namespace ms.aq.cview.query
         private string uid2value(string uid)
         {
             StringCollection sc=common.UID2Tokens(uid);
-            string val=common.debracket(sc[2]);
-            return val;
+            return common.debracket(sc[2]);
         }
 
         private bool CollectionListContains(ArrayList collectionlist, string token) {

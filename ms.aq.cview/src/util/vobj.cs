@@ -124,9 +124,8 @@ namespace ms.aq.cview.util
             DataSet ss = ExecuteQuery(selectName);
 
             // Only the first matching row is used; no match throws on Rows[0].
-            VDimension dim = new VDimension(ss.Tables[0].Rows[0]["name"].ToString(), object2vdtype(ss.Tables[0].Rows[0]["type"]),
+            return new VDimension(ss.Tables[0].Rows[0]["name"].ToString(), object2vdtype(ss.Tables[0].Rows[0]["type"]),
                 ss.Tables[0].Rows[0]["relations"].ToString(), ss.Tables[0].Rows[0]["pkeyh"].ToString());
-            return dim;
 
         }
 
