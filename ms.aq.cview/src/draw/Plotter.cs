@@ -9,9 +9,7 @@ using System.IO;
 using ms.aq.cview.query;
 using ms.aq.cview.util;
 
-#region p1
 using System.Data;
-#endregion
 
 namespace ms.aq.cview.draw
 {
